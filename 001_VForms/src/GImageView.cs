@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
 using System.IO;
-using Teacher;
+using static V.Forms.Teacher;
 
 namespace V.Forms
 {

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 
-using Teacher;
+using static V.Forms.Teacher;
 using V.Lang;
 
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;

@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Teacher;
+using static V.Forms.Teacher;
 using V.Forms.Properties;
 
 namespace V.Forms

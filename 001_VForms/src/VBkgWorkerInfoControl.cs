@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
-using Teacher;
+using static V.Forms.Teacher;
 
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;

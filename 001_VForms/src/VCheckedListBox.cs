@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Collections.Generic;
 
 
-using Teacher;
-using Language;
+using static V.Forms.Teacher;
+using static V.Forms.Language;
 
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using KeyEventArgs = System.Windows.Forms.KeyEventArgs;

@@ -2,9 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using V.Imaging;
 using V.Forms.Properties;
-using Teacher;
+using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;
 

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Teacher;
+using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 
 namespace V.Forms

@@ -7,8 +7,8 @@ using System.IO;
 using System.Collections;
 
 using V.Forms;
-using V.Forms.Teacher;
-using V.Forms.Language;
+using static V.Forms.Teacher;
+using static V.Forms.Language;
 
 /// <summary>
 /// Managed bindings for the native simulation engine, plus shared UI helpers. Every delegate field

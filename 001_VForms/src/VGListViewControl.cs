@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Data.Common;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
-using Teacher;
+using static V.Forms.Teacher;
 
 namespace V.Forms
 {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using Teacher;
+using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;
 

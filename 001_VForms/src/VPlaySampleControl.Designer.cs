@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using Teacher;
+using static V.Forms.Teacher;
 namespace V.Forms {
     public class VPlaySampleControl : UserControl, VIPerformAction {
         /// <summary> 

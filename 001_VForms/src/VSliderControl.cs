@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Globalization;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using Teacher;
+using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using KeyEventArgs = System.Windows.Forms.KeyEventArgs;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;

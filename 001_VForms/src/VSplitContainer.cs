@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using Teacher;
+using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;
 namespace V.Forms

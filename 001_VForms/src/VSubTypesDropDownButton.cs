@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
-using Teacher;
+using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 
 namespace V.Forms

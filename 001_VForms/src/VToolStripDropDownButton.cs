@@ -6,8 +6,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
-using Teacher;
-using V.Data;
+using static V.Forms.Teacher;
 
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 

@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using V.Imaging;
-using V.QuickFont;
 using V.Forms.Properties;
 
 namespace V.Forms
