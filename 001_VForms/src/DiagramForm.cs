@@ -285,7 +285,7 @@ namespace V.Forms
             this.m_toolStrip.ShowItemToolTips = false;
             this.m_toolStrip.Size = new System.Drawing.Size(413, 25);
             this.m_toolStrip.TabIndex = 3;
-            this.m_toolStrip.toolsUpdateFlag = V.Forms.VCoreAPI.UpdateFlag.tviewTools;
+            this.m_toolStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.tviewTools;
             // 
             // DiagramForm
             // 
@@ -810,6 +810,26 @@ namespace V.Forms
 			}
 		}
    		
+		/// <summary>
+		/// Labels both axes with the dimension names of the selected element; no selection, or an
+		/// element without dimensions, clears them.
+		/// </summary>
+		protected void UpdateUnits()
+		{
+			try
+			{
+				int x = 0, y = 0;
+				List<VTreeView.Node> l = m_ctrlsTreeView.selection;
+				bool dims = l != null && l.Count > 0 && VCoreAPI.tview_ElementDimInfo((int)l[0].tag, out x, out y) != 0;
+				m_axisControlX.unit = dims ? Marshal.PtrToStringAuto(VCoreAPI.dim_Name(x)) : "";
+				m_axisControlY.unit = dims ? Marshal.PtrToStringAuto(VCoreAPI.dim_Name(y)) : "";
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine(e);
+			}
+		}
+
 		public void UpdateTitle(VTreeView.Node node)
 		{
             try

@@ -151,7 +151,7 @@ namespace V.Forms
 			this.m_toolStrip.Size = new System.Drawing.Size(687, 41);
 			this.m_toolStrip.TabIndex = 1;
 			this.m_toolStrip.Text = "m_toolStrip";
-			this.m_toolStrip.toolsUpdateFlag = V.VCoreAPI.UpdateFlag.none;
+			this.m_toolStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.none;
 			// 
 			// m_btnPrint
 			// 
@@ -166,7 +166,7 @@ namespace V.Forms
 			this.m_btnPrint.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnPrint.Name = "m_btnPrint";
 			this.m_btnPrint.propID = ((int)(0));
-			this.m_btnPrint.propType = ((uint)(1000u));
+			this.m_btnPrint.propType = ((int)(1000u));
 			this.m_btnPrint.Size = new System.Drawing.Size(34, 35);
 			this.m_btnPrint.Click += new System.EventHandler(this._btnPrint_Click);
 			// 
@@ -201,7 +201,7 @@ namespace V.Forms
 			this.m_btnZoom.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnZoom.Name = "m_btnZoom";
 			this.m_btnZoom.propID = ((int)(0));
-			this.m_btnZoom.propType = ((uint)(1000u));
+			this.m_btnZoom.propType = ((int)(1000u));
 			this.m_btnZoom.Size = new System.Drawing.Size(43, 35);
 			this.m_btnZoom.Click += new System.EventHandler(this._btnZoom_Click);
 			
@@ -215,7 +215,7 @@ namespace V.Forms
 			this.m_btnAuto.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btnAuto.Name = "m_btnAuto";
 			this.m_btnAuto.propID = ((int)(0));
-			this.m_btnAuto.propType = ((uint)(1000u));
+			this.m_btnAuto.propType = ((int)(1000u));
 			this.m_btnAuto.Size = new System.Drawing.Size(103, 22);
 			this.m_btnAuto.Text = "Auto";
 			this.m_btnAuto.Click += new System.EventHandler(this._menuItemAuto_Click);
@@ -235,7 +235,7 @@ namespace V.Forms
 			this.m_btn500.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn500.Name = "m_btn500";
 			this.m_btn500.propID = ((int)(0));
-			this.m_btn500.propType = ((uint)(1000u));
+			this.m_btn500.propType = ((int)(1000u));
 			this.m_btn500.Size = new System.Drawing.Size(103, 22);
 			this.m_btn500.Text = "500%";
 			this.m_btn500.Click += new System.EventHandler(this._menuItem500_Click);
@@ -249,7 +249,7 @@ namespace V.Forms
 			this.m_btn200.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn200.Name = "m_btn200";
 			this.m_btn200.propID = ((int)(0));
-			this.m_btn200.propType = ((uint)(1000u));
+			this.m_btn200.propType = ((int)(1000u));
 			this.m_btn200.Size = new System.Drawing.Size(103, 22);
 			this.m_btn200.Text = "200%";
 			this.m_btn200.Click += new System.EventHandler(this._menuItem200_Click);
@@ -263,7 +263,7 @@ namespace V.Forms
 			this.m_btn150.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn150.Name = "m_btn150";
 			this.m_btn150.propID = ((int)(0));
-			this.m_btn150.propType = ((uint)(1000u));
+			this.m_btn150.propType = ((int)(1000u));
 			this.m_btn150.Size = new System.Drawing.Size(103, 22);
 			this.m_btn150.Text = "150%";
 			this.m_btn150.Click += new System.EventHandler(this._menuItem150_Click);
@@ -277,7 +277,7 @@ namespace V.Forms
 			this.m_btn100.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn100.Name = "m_btn100";
 			this.m_btn100.propID = ((int)(0));
-			this.m_btn100.propType = ((uint)(1000u));
+			this.m_btn100.propType = ((int)(1000u));
 			this.m_btn100.Size = new System.Drawing.Size(103, 22);
 			this.m_btn100.Text = "100%";
 			this.m_btn100.Click += new System.EventHandler(this._menuItem100_Click);
@@ -291,7 +291,7 @@ namespace V.Forms
 			this.m_btn75.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn75.Name = "m_btn75";
 			this.m_btn75.propID = ((int)(0));
-			this.m_btn75.propType = ((uint)(1000u));
+			this.m_btn75.propType = ((int)(1000u));
 			this.m_btn75.Size = new System.Drawing.Size(103, 22);
 			this.m_btn75.Text = "75%";
 			this.m_btn75.Click += new System.EventHandler(this._menuItem75_Click);
@@ -305,7 +305,7 @@ namespace V.Forms
 			this.m_btn50.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn50.Name = "m_btn50";
 			this.m_btn50.propID = ((int)(0));
-			this.m_btn50.propType = ((uint)(1000u));
+			this.m_btn50.propType = ((int)(1000u));
 			this.m_btn50.Size = new System.Drawing.Size(103, 22);
 			this.m_btn50.Text = "50%";
 			this.m_btn50.Click += new System.EventHandler(this._menuItem50_Click);
@@ -319,7 +319,7 @@ namespace V.Forms
 			this.m_btn25.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn25.Name = "m_btn25";
 			this.m_btn25.propID = ((int)(0));
-			this.m_btn25.propType = ((uint)(1000u));
+			this.m_btn25.propType = ((int)(1000u));
 			this.m_btn25.Size = new System.Drawing.Size(103, 22);
 			this.m_btn25.Text = "25%";
 			this.m_btn25.Click += new System.EventHandler(this._menuItem25_Click);
@@ -333,7 +333,7 @@ namespace V.Forms
 			this.m_btn10.Margin = new System.Windows.Forms.Padding(0, 0, 1, 1);
 			this.m_btn10.Name = "m_btn10";
 			this.m_btn10.propID = ((int)(0));
-			this.m_btn10.propType = ((uint)(1000u));
+			this.m_btn10.propType = ((int)(1000u));
 			this.m_btn10.Size = new System.Drawing.Size(103, 22);
 			this.m_btn10.Text = "10%";
 			this.m_btn10.Click += new System.EventHandler(this._menuItem10_Click);
@@ -351,7 +351,7 @@ namespace V.Forms
 			this.m_btnOnePage.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnOnePage.Name = "m_btnOnePage";
 			this.m_btnOnePage.propID = ((int)(0));
-			this.m_btnOnePage.propType = ((uint)(1000u));
+			this.m_btnOnePage.propType = ((int)(1000u));
 			this.m_btnOnePage.Size = new System.Drawing.Size(34, 35);
 			this.m_btnOnePage.Click += new System.EventHandler(this._btnOnePage_Click);
 			// 
@@ -368,7 +368,7 @@ namespace V.Forms
 			this.m_btnTwoPages.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnTwoPages.Name = "m_btnTwoPages";
 			this.m_btnTwoPages.propID = ((int)(0));
-			this.m_btnTwoPages.propType = ((uint)(1000u));
+			this.m_btnTwoPages.propType = ((int)(1000u));
 			this.m_btnTwoPages.Size = new System.Drawing.Size(34, 35);
 			this.m_btnTwoPages.Click += new System.EventHandler(this._btnTwoPages_Click);
 			// 
@@ -385,7 +385,7 @@ namespace V.Forms
 			this.m_btnThreePages.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnThreePages.Name = "m_btnThreePages";
 			this.m_btnThreePages.propID = ((int)(0));
-			this.m_btnThreePages.propType = ((uint)(1000u));
+			this.m_btnThreePages.propType = ((int)(1000u));
 			this.m_btnThreePages.Size = new System.Drawing.Size(34, 35);
 			this.m_btnThreePages.Click += new System.EventHandler(this._btnThreePages_Click);
 			// 
@@ -402,7 +402,7 @@ namespace V.Forms
 			this.m_btnFourPages.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnFourPages.Name = "m_btnFourPages";
 			this.m_btnFourPages.propID = ((int)(0));
-			this.m_btnFourPages.propType = ((uint)(1000u));
+			this.m_btnFourPages.propType = ((int)(1000u));
 			this.m_btnFourPages.Size = new System.Drawing.Size(34, 35);
 			this.m_btnFourPages.Click += new System.EventHandler(this._btnFourPages_Click);
 			// 
@@ -419,7 +419,7 @@ namespace V.Forms
 			this.m_btnSixPages.Margin = new System.Windows.Forms.Padding(0, 1, 1, 1);
 			this.m_btnSixPages.Name = "m_btnSixPages";
 			this.m_btnSixPages.propID = ((int)(0));
-			this.m_btnSixPages.propType = ((uint)(1000u));
+			this.m_btnSixPages.propType = ((int)(1000u));
 			this.m_btnSixPages.Size = new System.Drawing.Size(34, 35);
 			this.m_btnSixPages.Click += new System.EventHandler(this._btnSixPages_Click);
 			// 
@@ -443,7 +443,7 @@ namespace V.Forms
 			this.m_btnClose.Margin = new System.Windows.Forms.Padding(2);
 			this.m_btnClose.Name = "m_btnClose";
 			this.m_btnClose.propID = ((int)(0));
-			this.m_btnClose.propType = ((uint)(1000u));
+			this.m_btnClose.propType = ((int)(1000u));
 			this.m_btnClose.Size = new System.Drawing.Size(80, 25);
 			this.m_btnClose.Text = "Close";
 			this.m_btnClose.Click += new System.EventHandler(this._btnClose_Click);

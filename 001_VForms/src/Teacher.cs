@@ -824,6 +824,11 @@ namespace V.Forms {
     }
 
     //_ENUM_
+    /// <summary>
+    /// Field positions in a FormSize action's "x;y;sx;sy;screenHeight" parameter.
+    /// </summary>
+    public enum FormSizeIndex { FSI_X, FSI_Y, FSI_WIDTH, FSI_HEIGHT, FSI_SENDER }
+
     public enum ActionType {
       Reset = -1,
       None = 0,

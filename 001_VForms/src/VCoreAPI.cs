@@ -123,6 +123,17 @@ public class VCoreAPI
 	[UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Auto)]
 	public delegate void d_wnd_SetColor(int clrID, int color);
 	public static d_wnd_SetColor wnd_SetColor = null;
+	/// <summary>
+	/// Sends the window colours in one call, under the indices SetTheme uses (frame 0, splitter 2,
+	/// back 4) and WndColor.selection.
+	/// </summary>
+	public static void wnd_SetColors(int frame, int splitterBkg, int selection, int back)
+	{
+		wnd_SetColor(0, frame);
+		wnd_SetColor(2, splitterBkg);
+		wnd_SetColor((int)WndColor.selection, selection);
+		wnd_SetColor(4, back);
+	}
 	[UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Auto)]
 	public delegate int d_wnd_GetColor(int clrID);
 	public static d_wnd_GetColor wnd_GetColor = null;
@@ -501,6 +512,7 @@ public class VCoreAPI
 		refresh             = 0x00000002,
 		tools               = 0x00000004,
 		propsBuild          = 0x00000008,
+		factoryReset        = 0x00000010,
 		propsUpdate         = 0x00000020,
 		projectListBuild    = 0x00000040,
 		quickMenu           = 0x00000100,

@@ -147,7 +147,7 @@ namespace V.Forms
 			bool alt	= e is Teacher.MouseEventArgs? (e as Teacher.MouseEventArgs).alt: (VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Menu) & 0x8000) != 0;
 			bool shift	= e is Teacher.MouseEventArgs? (e as Teacher.MouseEventArgs).shift: (VCoreAPI.Win32.GetAsyncKeyState((int)Keys.ShiftKey) & 0x8000) != 0;
 
-			return (ctrl? VCoreAPI.MouseFlag.Ctrl: 0) | (alt? VCoreAPI.MouseFlag.Alt: 0) | (shift? VCoreAPI.MouseFlag.Shift: 0);
+			return (ctrl? VCoreAPI.MouseFlag.ctrl: 0) | (alt? VCoreAPI.MouseFlag.alt: 0) | (shift? VCoreAPI.MouseFlag.shift: 0);
 		}
 
 		protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e)

@@ -5,6 +5,8 @@ using System.ComponentModel;
 using static V.Forms.Teacher;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;
+using KeyEventArgs = System.Windows.Forms.KeyEventArgs;
+using KeyPressEventArgs = System.Windows.Forms.KeyPressEventArgs;
 namespace V.Forms
 {
    /// <summary>

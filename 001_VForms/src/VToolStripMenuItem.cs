@@ -38,7 +38,7 @@ namespace V.Forms
                 // The language ID is kept so it can be reused below to look up the tooltip line of
                 // the description.
                 string langID = Marshal.PtrToStringAuto(VCoreAPI.tools_TextLangID(tool));
-                Text = V.Language.languageGlobal.GetMenuItem(langID, Marshal.PtrToStringAuto(VCoreAPI.tools_Text(tool)));
+                Text = Language.languageGlobal.GetMenuItem(langID, Marshal.PtrToStringAuto(VCoreAPI.tools_Text(tool)));
                 string sIcon = Marshal.PtrToStringAuto(VCoreAPI.tools_IconPath(tool));
                 // A null icon path leaves Image unset. A file that fails to load falls back to the
                 // "none" resource.
@@ -59,11 +59,11 @@ namespace V.Forms
                     ShortcutKeyDisplayString = sman.RegisterShortcut(langShc, this, null);
                 }
                 // sIcon is reused here to hold the localized menu path, not an icon.
-                sIcon = V.Language.languageGlobal.GetMenuItem(Marshal.PtrToStringAuto(VCoreAPI.tools_MenuPathLangID(tool)), Marshal.PtrToStringAuto(VCoreAPI.tools_MenuPath(tool)));
+                sIcon = Language.languageGlobal.GetMenuItem(Marshal.PtrToStringAuto(VCoreAPI.tools_MenuPathLangID(tool)), Marshal.PtrToStringAuto(VCoreAPI.tools_MenuPath(tool)));
                 // Example: a menu path "File::Import" becomes "File - Import". The description
                 // then reads "File - Import : Text Shortcut\n tooltip".
                 description = sIcon != null ? sIcon.Replace("::", " - ") : string.Empty;
-                description += " : " + Text + " " + ShortcutKeyDisplayString + "\n " + V.Language.languageGlobal.GetToolTip(langID, string.Empty);
+                description += " : " + Text + " " + ShortcutKeyDisplayString + "\n " + Language.languageGlobal.GetToolTip(langID, string.Empty);
             }
             catch (Exception e) { Console.Error.WriteLine(e); }
         }
@@ -74,14 +74,14 @@ namespace V.Forms
             {
                 m_cid = cid;
                 m_gid = gid;
-                Text = V.Language.languageGlobal.GetMenuItem(langID, text);
+                Text = Language.languageGlobal.GetMenuItem(langID, text);
                 ImageScaling = Image != null ? ToolStripItemImageScaling.None : ToolStripItemImageScaling.SizeToFit;
                 if (sman != null)
                 {
                     ShortcutKeyDisplayString = sman.RegisterShortcut(shortcut, this, null);
                 }
                 // These constructors have no menu path, so the description starts with " : ".
-                description = " : " + Text + " " + ShortcutKeyDisplayString + "\n " + V.Language.languageGlobal.GetToolTip(langID, string.Empty);
+                description = " : " + Text + " " + ShortcutKeyDisplayString + "\n " + Language.languageGlobal.GetToolTip(langID, string.Empty);
             }
             catch (Exception e) { Console.Error.WriteLine(e); }
         }
@@ -92,13 +92,13 @@ namespace V.Forms
             {
                 m_cid = cid;
                 m_gid = gid;
-                Text = V.Language.languageGlobal.GetMenuItem(langID, text);
+                Text = Language.languageGlobal.GetMenuItem(langID, text);
                 ImageScaling = ToolStripItemImageScaling.SizeToFit;
                 if (sman != null)
                 {
                     ShortcutKeyDisplayString = sman.RegisterShortcut(shortcut, this, null);
                 }
-                description = " : " + Text + " " + ShortcutKeyDisplayString + "\n " + V.Language.languageGlobal.GetToolTip(langID, string.Empty);
+                description = " : " + Text + " " + ShortcutKeyDisplayString + "\n " + Language.languageGlobal.GetToolTip(langID, string.Empty);
             }
             catch (Exception e) { Console.Error.WriteLine(e); }
         }
@@ -111,13 +111,13 @@ namespace V.Forms
                 m_cid = cid;
                 m_gid = gid;
                 // With addInfo "x", the text becomes the localized text followed by " [ x ]".
-                Text = V.Language.languageGlobal.GetMenuItem(langID, text) + (addInfo != null ? " [ " + addInfo + " ]" : "");
+                Text = Language.languageGlobal.GetMenuItem(langID, text) + (addInfo != null ? " [ " + addInfo + " ]" : "");
                 ImageScaling = Image != null ? ToolStripItemImageScaling.None : ToolStripItemImageScaling.SizeToFit;
                 if (sman != null)
                 {
                     ShortcutKeyDisplayString = sman.RegisterShortcut(shortcut, this, null);
                 }
-                description = " : " + Text + " " + ShortcutKeyDisplayString + "\n " + V.Language.languageGlobal.GetToolTip(langID, string.Empty);
+                description = " : " + Text + " " + ShortcutKeyDisplayString + "\n " + Language.languageGlobal.GetToolTip(langID, string.Empty);
             }
             catch (Exception e) { Console.Error.WriteLine(e); }
         }
@@ -214,23 +214,33 @@ namespace V.Forms
             if (Teacher.teacherGlobal.playerActive && !(e is Teacher.MouseEventArgs)) return;
             // Clicks are ignored while the core reports a hold in progress.
             if (VCoreAPI.hold_Holding() != 0) return;
+            if (!ToolClick(this, classID, m_tooltype)) return;
 
+            base.OnClick(e);
+        }
+
+        /// <summary>
+        /// Runs the tool behind a menu item or a strip button. Returns false when the save check
+        /// stops the click.
+        /// </summary>
+        internal static bool ToolClick(ToolStripItem item, UInt64 classID, VCoreAPI.ToolType m_tooltype)
+        {
             try
             {
                 Point Loc = Point.Empty;
-                if (Parent != null)
+                if (item.GetCurrentParent() != null)
                 {
-                    Loc = Parent.PointToClient(Cursor.Position);
-                    Loc.X -= Bounds.X;
-                    Loc.Y -= Bounds.Y;
+                    Loc = item.GetCurrentParent().PointToClient(Cursor.Position);
+                    Loc.X -= item.Bounds.X;
+                    Loc.Y -= item.Bounds.Y;
                 }
-                Teacher.teacherGlobal.OnClick(this, new MouseEventArgs(MouseButtons.None, 0, Loc.X, Loc.Y, 0));
+                Teacher.teacherGlobal.OnClick(item, new MouseEventArgs(MouseButtons.None, 0, Loc.X, Loc.Y, 0));
 
                 // The top byte is masked off, so only the low 56 bits reach the core.
                 UInt64 _classID = classID & 0x00FFFFFFFFFFFFFF; //Teacher-playman manager may write bad class IDs, so they are corrected here
                 // Flag 512 marks tools that need the save check to succeed first. If the check
                 // fails, the click stops here, before base.OnClick.
-                if ((VCoreAPI.tools_Flags(_classID) & 512) != 0 && !VCoreAPI.CheckForSave()) return;
+                if ((VCoreAPI.tools_Flags(_classID) & 512) != 0 && !VCoreAPI.CheckForSave()) return false;
 
 
                 if (m_tooltype == VCoreAPI.ToolType.stdbutton) { VCoreAPI.tools_Click(_classID); VToolStripRenderer.OnUpdateUI(); }
@@ -275,7 +285,7 @@ namespace V.Forms
                             // The path is recorded relative to the executable's folder and
                             // lower-cased, so replay works from another install location. Only the
                             // first file name is recorded.
-                            Teacher.teacherGlobal.OnPropertyEnter(this, "0x01", OpenDlg.FileName.ToLower().Replace(Path.GetDirectoryName(Application.ExecutablePath).ToLower() + Path.DirectorySeparatorChar, ""));
+                            Teacher.teacherGlobal.OnPropertyEnter(item, "0x01", OpenDlg.FileName.ToLower().Replace(Path.GetDirectoryName(Application.ExecutablePath).ToLower() + Path.DirectorySeparatorChar, ""));
                         }
                     }
                     }
@@ -303,8 +313,7 @@ namespace V.Forms
                 }
             }
             catch (Exception ex) { Console.Error.WriteLine(ex); }
-
-            base.OnClick(e);
+            return true;
         }
         #endregion Click
 

@@ -168,7 +168,7 @@ namespace VCrash
 					// Extract mode lowercases the whole path and strips the root prefix, e.g. root
 					// "C:\App" and "C:\App\Shapes\A.xml" give "shapes\a.xml". Otherwise an
 					// existing file is kept as is, and anything else is resolved against the root.
-					return (extract) ? path.ToLower ().Replace (rootPath.ToLower () + Path.DirectorySeparatorChar, "") : (File.Exists (path)) ? path : Path.Combine (rootPath, path);
+					return (extract) ? path.ToLower ().Replace (rootPath.ToLower () + Path.DirectorySeparatorChar, "") : (File.Exists (path)) ? path : Path.Combine (rootPath, path.Replace ('\\', Path.DirectorySeparatorChar));
 				}
 			}
 			catch (Exception e)

@@ -8,6 +8,7 @@ using System.IO;
 using V.Forms;
 using static V.Forms.Language;
 using static V.Forms.Teacher;
+using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using Encoding = System.Text.Encoding;
@@ -27,8 +28,8 @@ namespace VCrash
 								VToolStripControlHost	m_time;
 								VToolStripButton		m_play;
 								VToolStripDropDownButton m_playOptions;
-								StandardPropWraper		m_propertyWraper		= new StandardPropWraper(VCoreAPI.PropsMode.project);
-								StandardPropWraper		m_modifierWraper		= new StandardPropWraper(VCoreAPI.PropsMode.tool);
+								StandardPropWraper		m_propertyWraper		= new StandardPropWraper(VCoreAPI.PropsMode.property);
+								StandardPropWraper		m_modifierWraper		= new StandardPropWraper(VCoreAPI.PropsMode.modifier);
 								Image						m_imgPlay;
 								Image						m_imgStop;
 								System.Windows.Forms.Timer	m_timer					= new System.Windows.Forms.Timer();
@@ -98,7 +99,7 @@ namespace VCrash
 				Console.Error.WriteLine(e);
 			}
 
-			VCoreAPI.wnd_SetColors(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VToolStripRenderer.toolStripRenderer.splitterBkgColor.ToArgb(), VToolStripRenderer.toolStripRenderer.selectionColor.ToArgb(), VToolStripRenderer.toolStripRenderer.backColor.ToArgb());
+			VCoreAPI.wnd_SetColors(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VToolStripRenderer.toolStripRenderer.splitterBkgColor.ToArgb(), VToolStripRenderer.toolStripRenderer.highlightColor.ToArgb(), VToolStripRenderer.toolStripRenderer.backColor.ToArgb());
 			this.BackColor = VToolStripRenderer.toolStripRenderer.backColor;
 			this.statusBar.ForeColor = VToolStripRenderer.toolStripRenderer.buttonTextColor;
 			VToolStripRenderer.UpdateUI += new System.EventHandler(this._updateUI);
@@ -115,8 +116,8 @@ namespace VCrash
 			//
 			// Build pane
 			//
-			this.BuildProperties(VCoreAPI.PropsMode.project);
-			this.BuildProperties(VCoreAPI.PropsMode.tool);
+			this.BuildProperties(VCoreAPI.PropsMode.property);
+			this.BuildProperties(VCoreAPI.PropsMode.modifier);
 			this.BuildProjectElements();
 		}
 #endregion
@@ -199,7 +200,7 @@ namespace VCrash
 				{
 					control.Select();
 					if(control is VIPerformAction)
-						(control as VIPerformAction).Perform(ActionType.reset, EventArgs.Empty);
+						(control as VIPerformAction).Perform(ActionType.Reset, EventArgs.Empty);
 					foreach(Control child in control.Controls)
 						PerformControlReset(child);
 				}
@@ -385,8 +386,8 @@ namespace VCrash
 					{
 						switch((VCoreAPI.ToolCategory)VCoreAPI.tools_Category(i))
 						{
-						case VCoreAPI.ToolCategory.menu		: this.topToolStrip.Add(i); this.vMenuStrip.Add(i); break;
-						case VCoreAPI.ToolCategory.toolbar	: this.bottomToolStrip.Add(i); this.vMenuStrip.Add(i); break;
+						case VCoreAPI.ToolCategory.maintop		: this.topToolStrip.Add(i); this.vMenuStrip.Add(i); break;
+						case VCoreAPI.ToolCategory.mainbottom	: this.bottomToolStrip.Add(i); this.vMenuStrip.Add(i); break;
 						}
 					}
 					catch(Exception e)
@@ -396,7 +397,7 @@ namespace VCrash
 				}
 				AddUserMenuItems(this.vMenuStrip);
 
-				this.bottomToolStrip.Items.Add(this.m_time = new VToolStripControlHost(new VSliderControl(0, 1, this, 4, 5, "time", "project_time", -1)));
+				this.bottomToolStrip.Items.Add(this.m_time = new VToolStripControlHost(new VSliderControl(0, 1, this, 4, 5, "time", "project_time", -1, 0)));
 				this.m_time.Alignment					= ToolStripItemAlignment.Right;
 
 				VToolStripDropDownButton box	= new VToolStripDropDownButton(0, 0x1F400000001UL);
@@ -464,7 +465,7 @@ item.Checked	= true;
 		{
 			try
 			{
-				VContextMenuStrip				quickMenu				= new VContextMenuStrip(true);
+				VContextMenuStrip				quickMenu				= new VContextMenuStrip(true, null);
 				quickMenu.ShowCheckMargin								= false;
 				quickMenu.ShowImageMargin								= false;
 				VCoreAPI.quickMenu										= quickMenu;
@@ -498,9 +499,9 @@ item.Checked	= true;
 		{
             try
             {
-				VPropertyPanel		panel					= (mode == VCoreAPI.PropsMode.project) ? this.propertiesPanel : this.toolsPanel;
-				panel.BuildProperties(mode == VCoreAPI.PropsMode.project ? m_propertyWraper : m_modifierWraper);
-				if(mode == VCoreAPI.PropsMode.project)
+				VPropertyPanel		panel					= (mode == VCoreAPI.PropsMode.property) ? this.propertiesPanel : this.toolsPanel;
+				panel.BuildProperties(mode == VCoreAPI.PropsMode.property ? m_propertyWraper : m_modifierWraper);
+				if(mode == VCoreAPI.PropsMode.property)
 				{
 					this.m_time.Rebuild();
 					this.m_time.UpdateValue();
@@ -515,9 +516,9 @@ item.Checked	= true;
 		{
             try
             {
-				VPropertyPanel		panel				= (mode == VCoreAPI.PropsMode.project) ? this.propertiesPanel : this.toolsPanel;
+				VPropertyPanel		panel				= (mode == VCoreAPI.PropsMode.property) ? this.propertiesPanel : this.toolsPanel;
 				panel.UpdateValues();
-				if(mode == VCoreAPI.PropsMode.project)
+				if(mode == VCoreAPI.PropsMode.property)
 					this.m_time.UpdateValue();
 			}
 			catch(Exception e)
@@ -549,7 +550,7 @@ item.Checked	= true;
 					VTreeView.Node	subNode	= elementid < node.nodes.Count ? node.nodes[elementid] : node.AddNode(null);
 					if(subNode != null)
 					{
-						subNode.SetParams(Marshal.PtrToStringAuto(pName), i, (VTreeView.NodeType)type, bFrozen != 0, bCurrent != 0, bHidden != 0, bOpen != 0, bSelected != 0);
+						subNode.SetParams(Marshal.PtrToStringAuto(pName), i, (VTreeView.NodeType)type, bFrozen != 0, bCurrent != 0, bHidden, bOpen, bSelected != 0, -1, null);
 						elementid++;
 						i		= FillProjectElements(subNode, i + 1, imax, level + 1);
 					}
@@ -802,7 +803,7 @@ item.Checked	= true;
 			{
 				try
 				{
-					this.FillTreeViewDirRecursive(treeView, new VTreeView.Node(treeView, node, Path.GetFileName(dir).ToLower(), dir), dir);
+					this.FillTreeViewDirRecursive(treeView, new VTreeView.Node(treeView, node, Path.GetFileName(dir).ToLower(), dir, VTreeView.NodeType.def, null), dir);
 				}
 				catch(Exception e)
 				{
@@ -895,17 +896,17 @@ item.Checked	= true;
             try
             {
 				int		flag	= VCoreAPI.core_UpdateFlag(0);
-				if((flag & (int)VCoreAPI.UpdateFlag.buildProperties) != 0)
+				if((flag & (int)VCoreAPI.UpdateFlag.propsBuild) != 0)
 				{
-					this.BuildProperties(VCoreAPI.PropsMode.project);
-					this.BuildProperties(VCoreAPI.PropsMode.tool);
+					this.BuildProperties(VCoreAPI.PropsMode.property);
+					this.BuildProperties(VCoreAPI.PropsMode.modifier);
 				}
-				else if((flag & ((int)VCoreAPI.UpdateFlag.updateProperties | (int)VCoreAPI.UpdateFlag.updateProperties2)) != 0)
+				else if((flag & ((int)VCoreAPI.UpdateFlag.propsUpdate | (int)VCoreAPI.UpdateFlag.tools)) != 0)
 				{
-					this.UpdateProperties(VCoreAPI.PropsMode.project);
-					this.UpdateProperties(VCoreAPI.PropsMode.tool);
+					this.UpdateProperties(VCoreAPI.PropsMode.property);
+					this.UpdateProperties(VCoreAPI.PropsMode.modifier);
 				}
-				if((flag & ((int)VCoreAPI.UpdateFlag.projectListSwitch)) != 0)
+				if((flag & ((int)VCoreAPI.UpdateFlag.projectListBuild)) != 0)
 				{
 					this.projectGroupBox.activeTab	= VCoreAPI.core_GetProjectListMode() == 1 ? 1 : 0;
 					this.BuildProjectElements();
@@ -919,10 +920,10 @@ item.Checked	= true;
 					this.animationEnabled					= false;
 					this.animationSpeed						= 1.0;
 					this.UpdatePlayOptionsState();
-					VCoreAPI.wnd_SetColors(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VToolStripRenderer.toolStripRenderer.splitterBkgColor.ToArgb(), VToolStripRenderer.toolStripRenderer.selectionColor.ToArgb(), VToolStripRenderer.toolStripRenderer.backColor.ToArgb());
+					VCoreAPI.wnd_SetColors(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VToolStripRenderer.toolStripRenderer.splitterBkgColor.ToArgb(), VToolStripRenderer.toolStripRenderer.highlightColor.ToArgb(), VToolStripRenderer.toolStripRenderer.backColor.ToArgb());
 					VCoreAPI.wnd_Invalidate(0);
 				}
-				if((flag & (int)VCoreAPI.UpdateFlag.diagramForm) != 0)
+				if((flag & (int)VCoreAPI.UpdateFlag.tviewOpen) != 0)
 				{
 					//
 					// Create diagram form
@@ -933,7 +934,7 @@ item.Checked	= true;
 					if(VCoreAPI.diagramForm != null)
 						VCoreAPI.diagramForm.Show(true);
 				}
-				if((flag & (int)VCoreAPI.UpdateFlag.statusBar) != 0)
+				if((flag & (int)VCoreAPI.UpdateFlag.statusBarText) != 0)
 				{
 					string					entry		= Marshal.PtrToStringAuto(VCoreAPI.wnd_StatusBarText());
 					if(entry != null)
@@ -992,7 +993,7 @@ item.Checked	= true;
             {
 				if(this.IsHandleCreated)
 				{
-					VCoreAPI.wnd_SetColors(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VToolStripRenderer.toolStripRenderer.splitterBkgColor.ToArgb(), VToolStripRenderer.toolStripRenderer.selectionColor.ToArgb(), VToolStripRenderer.toolStripRenderer.backColor.ToArgb());
+					VCoreAPI.wnd_SetColors(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VToolStripRenderer.toolStripRenderer.splitterBkgColor.ToArgb(), VToolStripRenderer.toolStripRenderer.highlightColor.ToArgb(), VToolStripRenderer.toolStripRenderer.backColor.ToArgb());
 					this.BackColor = VToolStripRenderer.toolStripRenderer.backColor;
 					this.statusBar.ForeColor = VToolStripRenderer.toolStripRenderer.buttonTextColor;
 					this.Invalidate(true);
@@ -1008,7 +1009,7 @@ item.Checked	= true;
 		{
             try
             {
-				VToolStripRenderer.toolStripRenderer.DrawShadowIn(e.Graphics, (sender as Control).ClientRectangle, VToolStripRenderer.Shadow.left | VToolStripRenderer.Shadow.bottom | VToolStripRenderer.Shadow.right);
+				VToolStripRenderer.toolStripRenderer.DrawShadowIn(e.Graphics, (sender as Control).ClientRectangle, VToolStripRenderer.Shadow.Left | VToolStripRenderer.Shadow.Bottom | VToolStripRenderer.Shadow.Right);
 				VToolStripRenderer.toolStripRenderer.DrawLogo(e.Graphics, sender as Control);
 			}
 			catch(Exception exc)
@@ -1020,7 +1021,7 @@ item.Checked	= true;
 		{
             try
             {
-				VToolStripRenderer.toolStripRenderer.DrawShadowIn(e.Graphics, (sender as Control).ClientRectangle, VToolStripRenderer.Shadow.right | VToolStripRenderer.Shadow.bottom | VToolStripRenderer.Shadow.top);
+				VToolStripRenderer.toolStripRenderer.DrawShadowIn(e.Graphics, (sender as Control).ClientRectangle, VToolStripRenderer.Shadow.Right | VToolStripRenderer.Shadow.Bottom | VToolStripRenderer.Shadow.Top);
 			}
 			catch(Exception exc)
 			{
@@ -1164,8 +1165,20 @@ item.Checked	= true;
 													{	min = max = step = 0; return false;																											}
 		public int							ChoiceCount								(ulong cid, int id)
 													{	return 0;																																}
-		public bool							ChoiceIntParams							(ulong cid, int id, int i, out string icon, out string name, out string langID, out int v)
-													{	icon = null; name = null; langID = null; v = 0; return false;																			}
+		public int							CtrlUpdate								(ulong cid, int id)
+													{	return 0;																																}
+		public bool							ChoiceIntParams							(ulong cid, int id, int i, out string icon, out string name, out string langID, out string addInfo, out int v)
+													{	icon = null; name = null; langID = null; addInfo = null; v = 0; return false;															}
+		public bool							ChoiceRealParams						(ulong cid, int id, int i, out string icon, out string name, out string langID, out string addInfo, out double v)
+													{	icon = null; name = null; langID = null; addInfo = null; v = 0.0; return false;															}
+		public bool							ChoiceStringParams						(ulong cid, int id, int i, out string icon, out string name, out string langID, out string addInfo, out string v)
+													{	icon = null; name = null; langID = null; addInfo = null; v = null; return false;														}
+		public int							ListCount								(ulong cid, int id)
+													{	return 0;																																}
+		public bool							ListParams								(ulong cid, int id, int i, out string icon, out string name, out string langID, out int postID, out bool selected)
+													{	icon = null; name = null; langID = null; postID = -1; selected = false; return false;													}
+		public void							ListSelect								(ulong cid, int id, int i, bool selected)
+													{																																			}
 		public bool							GetValueInt								(ulong cid, int id, out int value)
 													{	value = 0; return false;																												}
 		public bool							SetValueInt								(ulong cid, int id, int value)
@@ -1216,6 +1229,8 @@ item.Checked	= true;
 		public ulong						NextController							(ulong cid, int id, ulong cidPrevCtrl)
 													{	return 0;																																}
 		public bool							EditController							(ulong cid, int id)
+													{	return false;																															}
+		public bool							EditableController						(ulong cid, int id)
 													{	return false;																															}
 		public double						evalStatus																{	get { return VCoreAPI.core_BkgWorkerMinState();								}		}
 		public bool							evalStopped																{	get { return VCoreAPI.core_BkgWorkerStopped() != 0;											}}
@@ -1481,7 +1496,7 @@ item.Checked	= true;
 		}
 		public void Perform(ActionType actionType, EventArgs e)
 		{
-			if(actionType == ActionType.reset)
+			if(actionType == ActionType.Reset)
 				return;
 
             if (e is FormEventArgs)
@@ -1490,7 +1505,7 @@ item.Checked	= true;
 
                 switch (actionType)
                 {
-                case ActionType.pathSelect:
+                case ActionType.FormPathSelect:
                     string[] data;
                     if ((data = (args.param == null ? null : args.param.Split(new char[] { ';' }, 2))) != null && data.Length > 1)
                     {
@@ -1499,7 +1514,7 @@ item.Checked	= true;
 			                SelectPath(galleryTreeView, galleryTreeView.rootNode, path);
                     }
                     break;
-                case ActionType.show:
+                case ActionType.FormSetTime:
                     VCoreAPI.wnd_SetTime(args.param == null ? 0 : double.Parse(args.param));
                     VToolStripRenderer.OnUpdateUI();
                     break;
@@ -1655,7 +1670,7 @@ item.Checked	= true;
 			this.vMenuStrip.Padding = new System.Windows.Forms.Padding(2, 2, 2, 0);
 			this.vMenuStrip.Size = new System.Drawing.Size(784, 24);
 			this.vMenuStrip.TabIndex = 0;
-			this.vMenuStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.entireScene;
+			this.vMenuStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.tools;
 			// 
 			// topToolStrip
 			// 
@@ -1669,7 +1684,7 @@ item.Checked	= true;
 			this.topToolStrip.ShowItemToolTips = false;
 			this.topToolStrip.Size = new System.Drawing.Size(570, 25);
 			this.topToolStrip.TabIndex = 1;
-			this.topToolStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.entireScene;
+			this.topToolStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.tools;
 			// 
 			// vSplitContainer1
 			// 
@@ -1989,7 +2004,7 @@ item.Checked	= true;
 			this.bottomToolStrip.ShowItemToolTips = false;
 			this.bottomToolStrip.Size = new System.Drawing.Size(570, 25);
 			this.bottomToolStrip.TabIndex = 21;
-			this.bottomToolStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.entireScene;
+			this.bottomToolStrip.toolsUpdateFlag = VCoreAPI.UpdateFlag.tools;
 			// 
 			// statusBar
 			// 

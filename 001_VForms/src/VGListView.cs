@@ -3,25 +3,28 @@ using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 
 using static V.Forms.Teacher;
-using V.Lang;
 
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using KeyEventArgs = System.Windows.Forms.KeyEventArgs;
+using DragEventArgs = System.Windows.Forms.DragEventArgs;
 
 namespace V.Forms
 {
-	public class GListView : UserControl, IPerformAction
+	public class VGListView : UserControl, VIPerformAction
 	{
 		private Container			components;
 		private DataTable			m_table;
-		private GListViewHeader		m_header;
+		private List<VGListViewColumn>	m_columns;
+		private VIDragDropDataStore	m_dropDataStore;
+		private string				m_union;
 		private ToolTip				m_toolTip = new ToolTip();
 		/// <summary>
 		/// Items holds the visible lines in display order. SelectedItems holds indexes into Items.
-		/// UpdateItems holds rows, or null, waiting to be regrouped.
+		/// updateItems holds rows, or null, waiting to be regrouped.
 		/// </summary>
 		private ArrayList			m_items = new ArrayList();
 		private ArrayList			m_selection = new ArrayList();
@@ -31,6 +34,59 @@ namespace V.Forms
 		private bool				m_keyPress = false;
 		private bool				m_bDragDrop = true;
 		private int					m_hotRow = -1;
+		private int					m_hotColumn = -1;
+
+		/// <summary>
+		/// Turns a row into the text a drag carries under DataFormats.Text, and that text back into
+		/// the row. A teacher lesson records the text, so a replayed drag finds the same row.
+		/// </summary>
+		public interface VIDragDropDataStore
+		{
+			string DataRowToString(VGListView listView, DataRow row);
+			DataRowView StringToDataRow(VGListView listView, string text);
+		}
+
+		/// <summary>
+		/// One column of the list: id is the table ordinal it was created from, size its share of
+		/// the width left of the group indents, bounds its place in list coordinates.
+		/// </summary>
+		public class VGListViewColumn
+		{
+			public int				id;
+			public float			size;
+			public Rectangle		bounds = Rectangle.Empty;
+			public bool				visible = true;
+			public bool				group;
+			public bool				translate;
+			public DataColumn		column;
+
+			public VGListViewColumn(int _id, float _size, DataColumn _column)
+			{
+				id = _id;
+				size = _size;
+				column = _column;
+			}
+
+			public override string ToString()
+			{
+				return column != null ? Language.languageGlobal.GetExpresion("ci_" + column.ToString(), column.ToString()) : string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// The data of a column drag between the header and the group bar.
+		/// </summary>
+		public class DragColumn
+		{
+			public object			sender;
+			public VGListViewColumn	column;
+
+			public DragColumn(object _sender, VGListViewColumn _column)
+			{
+				sender = _sender;
+				column = _column;
+			}
+		}
 
         public event EventHandler HotRowChange;
 
@@ -66,9 +122,9 @@ namespace V.Forms
         }
         
         /// <summary>
-        /// level is the nesting depth. position is the index in TableView where the row, or the
-        /// group's run, starts. count is the number of view rows covered, 1 for a record. A null
-        /// row marks a group line.
+        /// level is the nesting depth. position is the index in tableView where the row, or the
+        /// group's run, starts. count is the number of view rows covered, 1 for a record and the
+        /// run length for a folded union line. A null row marks a group line.
         /// </summary>
         internal class GListViewItem
 		{
@@ -79,6 +135,7 @@ namespace V.Forms
 
 			public DataRowView	row = null;
 			public bool				expanded = false;
+			public UnionState		union = UnionState.None;
 
 			public GListViewItem()
 			{}
@@ -101,7 +158,13 @@ namespace V.Forms
 
 		protected enum SelectionMode {Add, Remove, Clear}
 
-		public GListView()
+		/// <summary>
+		/// Start is the first record of a run sharing the union value; it folds the run into one
+		/// line. Inner and End are the other records of the run, listed while it is open.
+		/// </summary>
+		internal enum UnionState {None, Start, Inner, End}
+
+		public VGListView()
 		{
 			InitializeComponent();
 
@@ -141,7 +204,7 @@ namespace V.Forms
 			this.AllowDrop = true;
 			this.AutoScroll = true;
 			this.BackColor = System.Drawing.SystemColors.Window;
-			this.Name = "GListView";
+			this.Name = "VGListView";
 			this.Click += new System.EventHandler(_Click);
 			this.Resize += new System.EventHandler(_Resize);
 			this.DragEnter += new System.Windows.Forms.DragEventHandler(_DragEnter);
@@ -167,14 +230,25 @@ namespace V.Forms
 		}
 
 		[Browsable(false)]
-		public bool bDragDrop
+		public bool useDragDrop
 		{
 			get {return m_bDragDrop;}
 			set {m_bDragDrop = value;}
 		}
 
+		/// <summary>
+		/// When set, a record drag also carries the store's text under DataFormats.Text, and a
+		/// replayed drag looks its row up by the recorded text.
+		/// </summary>
 		[Browsable(false)]
-		public DataTable Table
+		public VIDragDropDataStore dropDataStore
+		{
+			get {return m_dropDataStore;}
+			set {m_dropDataStore = value;}
+		}
+
+		[Browsable(false)]
+		public DataTable table
 		{
 			get {return m_table;}
 			set
@@ -190,42 +264,73 @@ namespace V.Forms
 					m_table.ColumnChanged += new DataColumnChangeEventHandler(_table_ColumnChanged);
 					m_table.DefaultView.ListChanged += new ListChangedEventHandler(_table_DefaultView_ListChanged);
 				}
+				InitColumns();
 				Group();
 			}
 		}
 
 		[Browsable(false)]
-		public DataView TableView
+		public DataView tableView
 		{
-			get {return Table == null ? null : Table.DefaultView;}
+			get {return table == null ? null : table.DefaultView;}
+		}
+
+		/// <summary>
+		/// The columns in display order, or null while there is no table or it has no columns.
+		/// </summary>
+		[Browsable(false)]
+		public List<VGListViewColumn> columns
+		{
+			get {return m_columns;}
 		}
 
 		[Browsable(false)]
-		public GListViewHeader Header
+		public int groupCount
 		{
-			get {return m_header;}
-			set
+			get
 			{
-				if (m_header == value) return;
-				if (m_header != null)
-				{
-					m_header.HotColumnChange -= new EventHandler(_header_HotColumnChange);
-				}
-				if ((m_header = value) != null)
-				{
-					m_header.HotColumnChange += new EventHandler(_header_HotColumnChange);
-				}
+				int ret = 0;
+				if (columns != null)
+					foreach (VGListViewColumn column in columns)
+						if (column.group)
+							ret++;
+				return ret;
 			}
 		}
 
 		[Browsable(false)]
-		public int RowHeight
+		public int itemHeight
 		{
 			get {return 19;}
 		}
 
+		/// <summary>
+		/// Same sign as VScrollPanel.scrollPosition: 0 at the top, negative when scrolled down.
+		/// </summary>
 		[Browsable(false)]
-		public int HotRow
+		public int scrollPosition
+		{
+			get {return AutoScrollPosition.Y;}
+			set {AutoScrollPosition = new Point(0, -value);}
+		}
+
+		/// <summary>
+		/// The column under the mouse in the header; its cells are highlighted in every row.
+		/// </summary>
+		[Browsable(false)]
+		public int hotColumn
+		{
+			get {return columns != null && m_hotColumn > -1 && m_hotColumn < columns.Count ? m_hotColumn : -1;}
+			set
+			{
+				if (m_hotColumn == value) return;
+				InvalidateColumn(m_hotColumn);
+				InvalidateColumn(m_hotColumn = value);
+			}
+		}
+
+		[Browsable(false)]
+		public int hotRow
 		{
 			get {return m_hotRow > -1 && m_hotRow < Items.Count ? m_hotRow : -1;}
 			set
@@ -250,29 +355,29 @@ namespace V.Forms
 		}
 
 		[Browsable(false)]
-		public ArrayList UpdateItems
+		public ArrayList updateItems
 		{
 			get {return m_update;}
 		}
 
 		[Browsable(false)]
-		public object[] Selection
+		public List<DataRow> selection
 		{
 			get
 			{
 				try
 				{
-					ArrayList selection = new ArrayList();
+					List<DataRow> rows = new List<DataRow>();
 					// Only record rows are returned. Group rows and indexes outside Items are
 					// skipped.
 					foreach (int item in SelectedItems)
 					{
 						if (item > -1 && item < Items.Count && (Items[item] as GListViewItem).row != null)
 						{
-							selection.Add((Items[item] as GListViewItem).row.Row);
+							rows.Add((Items[item] as GListViewItem).row.Row);
 						}
 					}
-					return selection.ToArray();
+					return rows;
 				}
 				catch (Exception e){Console.Error.WriteLine(e);}
 				return null;
@@ -280,13 +385,13 @@ namespace V.Forms
 		}
 
 		[Browsable(false)]
-		public object[] HotSelection
+		public List<DataRow> hotSelection
 		{
 			get
 			{
 				// A hovered record row takes priority over the selection unless a mouse drag is in
 				// progress. Returns null if reading the rows fails.
-				try {return capture || HotRow <= -1 || HotRow >= Items.Count || (Items[HotRow] as GListViewItem).row == null ? Selection : new object[]{(Items[HotRow] as GListViewItem).row.Row};}
+				try {return capture || hotRow <= -1 || hotRow >= Items.Count || (Items[hotRow] as GListViewItem).row == null ? selection : new List<DataRow>{(Items[hotRow] as GListViewItem).row.Row};}
 				catch (Exception e){Console.Error.WriteLine(e);}
 				return null;
 			}
@@ -296,13 +401,15 @@ namespace V.Forms
 		{
             try
             {
-                // Queued row changes are applied on the next paint.
+                // Queued row changes, and column changes made by the header and the group bar, are
+                // applied on the next paint.
                 UpdateGroup();
+                RecalcColumnBounds();
                 using (Brush brBackground = new SolidBrush(BackColor))
                 {
                     e.Graphics.FillRectangle(brBackground, e.ClipRectangle);
                 }
-                if (TableView == null) return;
+                if (tableView == null) return;
                 {
                     Pen penGutter = SystemPens.FromSystemColor(SystemColors.ScrollBar);
                     using (Brush brHotFill = new SolidBrush(ControlColors.hotLightFill))
@@ -330,31 +437,31 @@ namespace V.Forms
                                             while (visibleRows >= 0)
                                             {
                                                 bool bItemSelected = m_selection.Contains(firstRow);
-                                                if (HotRow == firstRow || bItemSelected)
+                                                if (hotRow == firstRow || bItemSelected)
                                                 {
-                                                    e.Graphics.FillRectangle(HotRow == firstRow ? brHotFill : brSelectFill, rcBounds);
-                                                    e.Graphics.DrawRectangle(HotRow == firstRow ? penHotDraw : penSelectDraw, rcBounds.X, rcBounds.Y, rcBounds.Width - 1, rcBounds.Height - 1);
+                                                    e.Graphics.FillRectangle(hotRow == firstRow ? brHotFill : brSelectFill, rcBounds);
+                                                    e.Graphics.DrawRectangle(hotRow == firstRow ? penHotDraw : penSelectDraw, rcBounds.X, rcBounds.Y, rcBounds.Width - 1, rcBounds.Height - 1);
                                                 }
-                                                if (Header.ColumnsInfo != null)
+                                                if (columns != null)
                                                 {
                                                     GListViewItem item = (GListViewItem)Items[firstRow];
                                                     if (item.row == null)
                                                     {
-                                                        Rectangle cellBounds = new Rectangle(item.level * Header.RowHeight, rcBounds.Y, rcBounds.Width - item.level * Header.RowHeight, rcBounds.Height);
+                                                        Rectangle cellBounds = new Rectangle(item.level * itemHeight, rcBounds.Y, rcBounds.Width - item.level * itemHeight, rcBounds.Height);
                                                         Rectangle glyphBounds = new Rectangle(cellBounds.X + 2, cellBounds.Y + 2, cellBounds.Height - 4, cellBounds.Height - 4);
-                                                        if (HotRow != firstRow)
+                                                        if (hotRow != firstRow)
                                                         {
                                                             // The strip left of the group's indent is filled in
                                                             // the gutter color. The glyph column spans level *
-                                                            // Header.RowHeight to (level + 1) *
-                                                            // Header.RowHeight. _Click and _MouseMove hit-test
+                                                            // itemHeight to (level + 1) *
+                                                            // itemHeight. _Click and _MouseMove hit-test
                                                             // against the same span.
                                                             e.Graphics.FillRectangle(SystemBrushes.ScrollBar, 0, cellBounds.Y, cellBounds.X, cellBounds.Height);
                                                             ControlPaint.DrawBorder3D(e.Graphics, cellBounds, Border3DStyle.RaisedInner, Border3DSide.All);
                                                         }
                                                         // Moves the label past the glyph column. This also
                                                         // trims the same width on the right.
-                                                        cellBounds.Inflate(-Header.RowHeight, 0);
+                                                        cellBounds.Inflate(-itemHeight, 0);
                                                         ControlPaint.DrawBorder3D(e.Graphics, glyphBounds, Border3DStyle.RaisedInner, Border3DSide.All);
                                                         sf.Alignment = StringAlignment.Center;
                                                         e.Graphics.DrawString(item.expanded ? "-" : "+", Font, brForeground, glyphBounds, sf);
@@ -366,36 +473,62 @@ namespace V.Forms
                                                     else
                                                     {
                                                         bool bFirst = true;
-                                                        for (int i = 0, n = Header.ColumnsInfo.Length; i < n; i++)
+                                                        // A folded union line shows the union value once,
+                                                        // from the first visible column to the right edge.
+                                                        bool bUnion = item.union == UnionState.Start && !item.expanded && m_union != null;
+                                                        for (int i = 0, n = columns.Count; i < n; i++)
                                                         {
-                                                            if (Header.ColumnsInfo[i].visible)
+                                                            if (columns[i].visible)
                                                             {
                                                                 if (bFirst)
                                                                 {
                                                                     bFirst = false;
-                                                                    if (HotRow != firstRow && !bItemSelected)
+                                                                    if (hotRow != firstRow && !bItemSelected)
                                                                     {
-                                                                        e.Graphics.FillRectangle(SystemBrushes.ScrollBar, 0, rcBounds.Y, Header.ColumnsInfo[i].bounds.X, rcBounds.Height);
+                                                                        e.Graphics.FillRectangle(SystemBrushes.ScrollBar, 0, rcBounds.Y, columns[i].bounds.X, rcBounds.Height);
                                                                     }
                                                                     
                                                                 }
-                                                                Rectangle cellBounds = new Rectangle(Header.ColumnsInfo[i].bounds.X, rcBounds.Y, Header.ColumnsInfo[i].bounds.Width, rcBounds.Height);
-                                                                if (Header.HotColumn == i)
+                                                                Rectangle cellBounds = new Rectangle(columns[i].bounds.X, rcBounds.Y, bUnion ? Math.Max(rcBounds.Right - columns[i].bounds.X, 1) : columns[i].bounds.Width, rcBounds.Height);
+                                                                if (hotColumn == i && !bUnion)
                                                                 {
                                                                     e.Graphics.FillRectangle(brHotFill, cellBounds);
                                                                 }
                                                                 // Cells are read by column ordinal, so every column
-                                                                // in ColumnsInfo must belong to this table.
-                                                                object value = item.row[Header.ColumnsInfo[i].column.Ordinal];
+                                                                // in columns must belong to this table.
+                                                                object value = bUnion ? item.row[m_union] : item.row[columns[i].column.Ordinal];
                                                                 if (value is DateTime)
                                                                     value = ((DateTime)value).ToShortDateString();
-                                                                if (Header.ColumnsInfo[i].translate)
+                                                                if (columns[i].translate && !bUnion)
                                                                     value = Language.languageGlobal.GetExpresion("rd_" + value.ToString().Trim(), value.ToString());
-                                                                e.Graphics.DrawString(value.ToString(), Font, brForeground, cellBounds, sf);
-                                                                if (HotRow != firstRow && Header.HotColumn != i && !bItemSelected)
+                                                                // Lines of a union keep the last itemHeight of the
+                                                                // row free for the union glyph.
+                                                                Rectangle textBounds = item.union == UnionState.None ? cellBounds : new Rectangle(cellBounds.X, cellBounds.Y, Math.Max(Math.Min(cellBounds.Right, rcBounds.Right - itemHeight) - cellBounds.X, 1), cellBounds.Height);
+                                                                e.Graphics.DrawString(bUnion ? value.ToString() + " ..." : value.ToString(), Font, brForeground, textBounds, sf);
+                                                                if (hotRow != firstRow && (hotColumn != i || bUnion) && !bItemSelected)
                                                                 {
                                                                     e.Graphics.DrawRectangle(penGutter, cellBounds);
                                                                 }
+                                                                if (bUnion) break;
+                                                            }
+                                                        }
+                                                        if (item.union != UnionState.None)
+                                                        {
+                                                            // The first line of a union carries the +/- glyph at
+                                                            // the right edge; a line joins it to the open run's
+                                                            // other records, ending at the End record.
+                                                            Rectangle glyphBounds = new Rectangle(rcBounds.Right - itemHeight + 2, rcBounds.Y + 2, itemHeight - 4, itemHeight - 4);
+                                                            int x = glyphBounds.Right + 1, y = glyphBounds.Y + glyphBounds.Height / 2;
+                                                            if (item.union == UnionState.Start)
+                                                            {
+                                                                ControlPaint.DrawBorder3D(e.Graphics, glyphBounds, Border3DStyle.RaisedInner, Border3DSide.All);
+                                                                sf.Alignment = StringAlignment.Center;
+                                                                e.Graphics.DrawString(item.expanded ? "-" : "+", Font, brForeground, glyphBounds, sf);
+                                                                sf.Alignment = StringAlignment.Near;
+                                                            }
+                                                            if (item.union != UnionState.Start || item.expanded)
+                                                            {
+                                                                e.Graphics.DrawLine(SystemPens.ControlDark, x, item.union == UnionState.Start ? y : rcBounds.Top, x, item.union == UnionState.End ? y : rcBounds.Bottom);
                                                             }
                                                         }
                                                     }
@@ -421,29 +554,31 @@ namespace V.Forms
         public int GetFirstVisibleRow(Rectangle clipRectangle)
         {
             // AutoScrollPosition.Y is zero or negative, so subtracting it adds the scroll offset.
-            // For example, with clip Y 0 scrolled by 95 px, the first row is 95 / 19 = 5.
-            return ((clipRectangle.IsEmpty ? 0 : clipRectangle.Y) - AutoScrollPosition.Y) / RowHeight;
+            // For example, with clip Y 0 scrolled by 95 px, the first row is 95 / 19 = 5. Mono
+            // can pass a clip reaching above the control (Invalidate(-1) for no hot row), so the
+            // result is kept at 0 or more.
+            return Math.Max(((clipRectangle.IsEmpty ? 0 : clipRectangle.Y) - AutoScrollPosition.Y) / itemHeight, 0);
         }
 
         public int GetVisibleRowCount(Rectangle clipRectangle)
         {
             // Two extra rows cover the partly visible rows at the top and bottom. For example, a
             // height of 190 gives (38 + 190) / 19 = 12.
-            return (RowHeight * 2 + (clipRectangle.IsEmpty ? ClientRectangle : clipRectangle).Height) / RowHeight;
+            return (itemHeight * 2 + (clipRectangle.IsEmpty ? ClientRectangle : clipRectangle).Height) / itemHeight;
         }
 
         public Rectangle GetRowBounds(int row)
         {
             return new Rectangle(
                 0,
-                row * RowHeight + AutoScrollPosition.Y,
+                row * itemHeight + AutoScrollPosition.Y,
                 ClientSize.Width,
-                RowHeight);
+                itemHeight);
         }
 
         public int HitTest(int x, int y)
         {
-            return (y - AutoScrollPosition.Y) / RowHeight;
+            return (y - AutoScrollPosition.Y) / itemHeight;
         }
 
         public int HitTest(Point pt)
@@ -488,11 +623,11 @@ namespace V.Forms
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                if (TableView != null)
+                if (tableView != null)
                 {
-                    for (int i = 0; i < TableView.Count; i++)
+                    for (int i = 0; i < tableView.Count; i++)
                     {
-                        if (TableView[i].Row == row)
+                        if (tableView[i].Row == row)
                         {
                             int newItem = EnsureVisible(i, 0);
                             Select(newItem, true);
@@ -524,13 +659,13 @@ namespace V.Forms
                 Cursor.Current = Cursors.WaitCursor;
                 // The selected rows are collected before any deletion, because deleting changes
                 // the view and the item indexes.
-                foreach (DataRow row in Selection)
+                foreach (DataRow row in selection)
                 {
                     row.Delete();
                 }
                 // A null entry only forces a regroup on UpdateGroup. It is added again on failure
                 // so the list reflects whatever state the table is left in.
-                UpdateItems.Add(null);
+                updateItems.Add(null);
                 UpdateGroup();
                 try
                 {
@@ -538,7 +673,7 @@ namespace V.Forms
                 }
                 catch (Exception exc)
                 {
-                    UpdateItems.Add(null);
+                    updateItems.Add(null);
                     UpdateGroup();
                     MessageBox.Show(exc.Message, Application.ProductName);
                 }
@@ -554,7 +689,7 @@ namespace V.Forms
                 Cursor.Current = Cursors.WaitCursor;
                 // The new row stays detached until EndEdit. Because of that, _table_ColumnChanged
                 // ignores the values set by InitNewRecord handlers.
-                DataRowView newRow = TableView.AddNew();
+                DataRowView newRow = tableView.AddNew();
                 try
                 {
                     OnInitNewRecord(newRow.Row);
@@ -570,14 +705,14 @@ namespace V.Forms
                 try
                 {
                     OnAcceptChanges();
-                    UpdateItems.Add(newRow.Row);
+                    updateItems.Add(newRow.Row);
                     UpdateGroup();
                 }
                 catch (Exception exc)
                 {
                     // The row is queued in both branches, so it is shown and selected even when
                     // accepting the changes fails.
-                    UpdateItems.Add(newRow.Row);
+                    updateItems.Add(newRow.Row);
                     UpdateGroup();
                     MessageBox.Show(exc.Message, Application.ProductName);
                 }
@@ -592,7 +727,176 @@ namespace V.Forms
             // kept between the old offset and the point where it just fits at the bottom. For
             // example, with height 190, row 20 from offset 0 gives max(min(0, 380), 399 - 190) =
             // 209. Row 2 from offset 100 gives 38, putting the row at the top.
-            AutoScrollPosition = new Point(0, Math.Max(Math.Min(oldScrollY, row * RowHeight), (row + 1) * RowHeight - Height));
+            AutoScrollPosition = new Point(0, Math.Max(Math.Min(oldScrollY, row * itemHeight), (row + 1) * itemHeight - Height));
+        }
+
+        /// <summary>
+        /// The drag data of a record: the DataRowView itself and, when a drop data store is set,
+        /// the store's text for the row under DataFormats.Text, which drop targets outside the list
+        /// read.
+        /// </summary>
+        public DataObject CreateDragData(DataRowView row)
+        {
+            DataObject data = new DataObject(row);
+            string text = dropDataStore != null ? dropDataStore.DataRowToString(this, row.Row) : null;
+            if (!String.IsNullOrEmpty(text))
+            {
+                data.SetData(DataFormats.Text, text);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// Returns the index in columns of the column with this id, or -1.
+        /// </summary>
+        public int FindColumnByID(int id)
+        {
+            if (columns != null)
+                for (int i = 0; i < columns.Count; i++)
+                    if (columns[i].id == id)
+                        return i;
+            return -1;
+        }
+
+        /// <summary>
+        /// Returns the column showing dataColumn, or null.
+        /// </summary>
+        public VGListViewColumn FindColumn(DataColumn dataColumn)
+        {
+            if (columns != null)
+                foreach (VGListViewColumn column in columns)
+                    if (column.column == dataColumn)
+                        return column;
+            return null;
+        }
+
+        /// <summary>
+        /// Builds one column per table column, in table order.
+        /// </summary>
+        protected void InitColumns()
+        {
+            // An empty or missing table yields null; otherwise every column starts visible with an
+            // equal share, e.g. four columns get 0.25 each.
+            m_columns = null;
+            if (table != null && table.Columns.Count > 0)
+            {
+                m_columns = new List<VGListViewColumn>();
+                for (int i = 0; i < table.Columns.Count; i++)
+                    m_columns.Add(new VGListViewColumn(i, 1.0f / table.Columns.Count, table.Columns[i]));
+            }
+            RecalcColumnBounds();
+        }
+
+        public void RescaleColumns(int first, float size)
+        {
+            if (columns != null)
+            {
+                float fac = 0;
+                for (int i = first; i < columns.Count; i++)
+                    if (columns[i].visible)
+                        fac += columns[i].size;
+                // Sizes are multiplied by size/fac so the visible columns from first onward sum to
+                // size; with no visible columns (fac 0) or a non-positive target nothing changes,
+                // which avoids dividing by zero.
+                if (fac != 0 && size > 0)
+                    for (int i = first; i < columns.Count; i++)
+                        if (columns[i].visible)
+                            columns[i].size *= size / fac;
+            }
+        }
+
+        public void RecalcColumnBounds()
+        {
+            if (columns != null)
+            {
+                // Sizes are renormalised first so the visible sizes sum to 1 before they are
+                // turned into pixel widths.
+                RescaleColumns(0, 1.0f);
+                // Columns start after one itemHeight-wide slot per grouped column, so with two
+                // grouped columns the first visible column begins at x = 38.
+                Rectangle bounds = new Rectangle(groupCount * itemHeight, 0, 0, itemHeight);
+                int last = columns.Count - 1;
+                while (last >= 0 && !columns[last].visible) last--;
+                for (int i = 0; i <= last; i++)
+                    if (columns[i].visible)
+                    {
+                        // The last visible column takes all remaining width so integer truncation
+                        // of the other columns never leaves a gap at the right edge.
+                        bounds.Width = Math.Max(0, i == last ? ClientSize.Width - bounds.X : (int)(columns[i].size * (ClientSize.Width - groupCount * itemHeight)));
+                        columns[i].bounds = bounds;
+                        bounds.X += bounds.Width;
+                    }
+            }
+        }
+
+        public Rectangle GetColumnBounds(int column)
+        {
+            if (columns == null || column <= -1 || column >= columns.Count) return Rectangle.Empty;
+            return columns[column].bounds;
+        }
+
+        /// <summary>
+        /// Groups by the named columns, in column order, and hides them. A column taken out of
+        /// grouping keeps its visibility. unionBy names the column whose equal non-empty values
+        /// fold neighbouring records into one line; null, empty or an unknown name folds nothing.
+        /// Names are compared case-sensitively and unknown names are ignored.
+        /// </summary>
+        public void GroupBy(string unionBy, params string[] names)
+        {
+            try
+            {
+                m_union = table != null && !String.IsNullOrEmpty(unionBy) && table.Columns.Contains(unionBy) ? unionBy : null;
+                if (columns == null) return;
+                foreach (VGListViewColumn column in columns)
+                {
+                    if (column.group = names != null && Array.IndexOf(names, column.column.ColumnName) > -1)
+                        column.visible = false;
+                }
+                Group();
+            }
+            catch (Exception e) {Console.Error.WriteLine(e);}
+        }
+
+        /// <summary>
+        /// Shows only the named columns. init first puts the columns back as InitColumns made them:
+        /// table order, equal sizes, none grouped; translate flags are kept.
+        /// </summary>
+        public void ShowCollumns(bool init, params string[] names)
+        {
+            try
+            {
+                if (columns == null) return;
+                if (init)
+                {
+                    columns.Sort(delegate(VGListViewColumn a, VGListViewColumn b) {return a.id.CompareTo(b.id);});
+                    foreach (VGListViewColumn column in columns)
+                    {
+                        column.size = 1.0f / columns.Count;
+                        column.group = false;
+                    }
+                }
+                foreach (VGListViewColumn column in columns)
+                    column.visible = names != null && Array.IndexOf(names, column.column.ColumnName) > -1;
+                // The sort depends on the first visible column and on the grouping.
+                Group();
+            }
+            catch (Exception e) {Console.Error.WriteLine(e);}
+        }
+
+        /// <summary>
+        /// The cells of the named columns are shown through the language dictionary ("rd_" + value).
+        /// All other columns are shown as they are.
+        /// </summary>
+        public void TranslateCollumns(params string[] names)
+        {
+            try
+            {
+                if (columns == null) return;
+                foreach (VGListViewColumn column in columns)
+                    column.translate = names != null && Array.IndexOf(names, column.column.ColumnName) > -1;
+                Invalidate();
+            }
+            catch (Exception e) {Console.Error.WriteLine(e);}
         }
 
 		protected override bool IsInputKey(Keys keyData)
@@ -606,14 +910,14 @@ namespace V.Forms
 		{
 			int n = level;
 			int i = 0;
-			for (int j = Header.ColumnsInfo.Length; i < j; i++)
+			for (int j = columns.Count; i < j; i++)
 			{
 				// Finds which column groups at this level. n counts down once per grouping column
 				// and drops below zero only at the level-th one, leaving i on it. For example,
 				// with group columns at indexes 1 and 3, level 1 breaks with i = 3. If n never
 				// drops below zero, the level is past the last grouping column and the range is
 				// emitted as record rows.
-				if (Header.ColumnsInfo[i].group && --n < 0) break;
+				if (columns[i].group && --n < 0) break;
 			}
 			if (n < 0)
 			{
@@ -625,12 +929,12 @@ namespace V.Forms
 				int iEnd = begin;
 				do
 				{
-					object value = TableView[iBegin][Header.ColumnsInfo[i].column.Ordinal];
+					object value = tableView[iBegin][columns[i].column.Ordinal];
 					do
 					{
 						iEnd++;
 					}
-					while (iEnd < end && value.ToString() == TableView[iEnd][Header.ColumnsInfo[i].column.Ordinal].ToString());
+					while (iEnd < end && value.ToString() == tableView[iEnd][columns[i].column.Ordinal].ToString());
 					// Values are compared by their full text. Only the label is cut down to the
 					// short date, so rows from the same day with different times form separate
 					// groups under the same label.
@@ -647,7 +951,14 @@ namespace V.Forms
 			{
 				for (int j = begin; j < end; j++)
 				{
-					list.Add(new GListViewItem(level, j, TableView[j]));
+					// With a union column, neighbouring records holding the same non-empty union
+					// value fold into one line whose count is the run length. An empty or null
+					// value never joins a run.
+					int k = j + 1;
+					string value = m_union == null ? String.Empty : tableView[j][m_union].ToString();
+					while (value.Length > 0 && k < end && value == tableView[k][m_union].ToString()) k++;
+					list.Add(new GListViewItem(level, j, tableView[j]) {count = k - j, union = k - j > 1 ? UnionState.Start : UnionState.None});
+					j = k - 1;
 				}
 			}
 			return list;
@@ -657,38 +968,38 @@ namespace V.Forms
 		{
             try
             {
-                if (TableView != null && Header != null && Header.ColumnsInfo != null)
+                if (tableView != null && columns != null)
                 {
                     Cursor.Current = Cursors.WaitCursor;
                     String sortList = String.Empty;
                     // The sort is the grouping columns in column order, then the first visible
                     // non-grouping column to order records inside the lowest group. CreateGroup
                     // depends on this order.
-                    for (int i = 0; i < Header.ColumnsInfo.Length; i++)
+                    for (int i = 0; i < columns.Count; i++)
                     {
-                        if (Header.ColumnsInfo[i].group)
+                        if (columns[i].group)
                         {
-                            sortList += (sortList.Length > 0 ? ", " : "") + Header.ColumnsInfo[i].column.ToString();
+                            sortList += (sortList.Length > 0 ? ", " : "") + columns[i].column.ToString();
                         }
                     }
-                    for (int i = 0, n = Header.ColumnsInfo.Length; i < n; i++)
+                    for (int i = 0, n = columns.Count; i < n; i++)
                     {
-                        if (!Header.ColumnsInfo[i].group && Header.ColumnsInfo[i].visible)
+                        if (!columns[i].group && columns[i].visible)
                         {
-                            sortList += (sortList.Length > 0 ? ", " : "") + Header.ColumnsInfo[i].column.ToString();
+                            sortList += (sortList.Length > 0 ? ", " : "") + columns[i].column.ToString();
                             break;
                         }
                     }
-                    TableView.Sort = sortList;
+                    tableView.Sort = sortList;
                     // SelectedItems holds indexes into Items. Those indexes mean nothing after
                     // Items is rebuilt, so the selection is cleared.
                     SelectedItems.Clear();
                     Items.Clear();
-                    if (TableView.Count > 0)
+                    if (tableView.Count > 0)
                     {
-                        CreateGroup(0, 0, TableView.Count, Items);
+                        CreateGroup(0, 0, tableView.Count, Items);
                     }
-                    AutoScrollMinSize = new Size(0, Items.Count * RowHeight);
+                    AutoScrollMinSize = new Size(0, Items.Count * itemHeight);
                     Invalidate();
                     OnHotRowChange();
                     Cursor.Current = Cursors.Default;
@@ -705,16 +1016,23 @@ namespace V.Forms
             try
             {
                 GListViewItem item = (GListViewItem)(row > -1 && row < Items.Count ? Items[row] : null);
-                if (item != null && item.row == null)
+                if (item != null && (item.row == null || item.union == UnionState.Start))
                 {
                     Cursor.Current = Cursors.WaitCursor;
                     if (bExpand)
                     {
                         if (item.expanded) return;
                         // Children are inserted right after the group row. Their positions are
-                        // indexes into TableView, so the view's sort must not change while groups
-                        // are open.
-                        Items.InsertRange(row + 1, CreateGroup(item.level + 1, item.position, item.position + item.count, new ArrayList()));
+                        // indexes into tableView, so the view's sort must not change while groups
+                        // are open. A union line keeps its first record and lists the others
+                        // below it, the last one marked End.
+                        ArrayList children = new ArrayList();
+                        if (item.row == null)
+                            CreateGroup(item.level + 1, item.position, item.position + item.count, children);
+                        else
+                            for (int j = item.position + 1; j < item.position + item.count; j++)
+                                children.Add(new GListViewItem(item.level, j, tableView[j]) {union = j < item.position + item.count - 1 ? UnionState.Inner : UnionState.End});
+                        Items.InsertRange(row + 1, children);
                     }
                     else
                     {
@@ -722,8 +1040,9 @@ namespace V.Forms
                         int n = 0;
                         // Counts the following items nested deeper than this group, which are its
                         // subgroups and records. The count stops at the next item at the same or a
-                        // shallower level. These items are removed as one range.
-                        for (int i = row + 1; i < Items.Count && (item.row != null || item.level < (Items[i] as GListViewItem).level); i++)
+                        // shallower level. For a union it counts the Inner and End records that
+                        // follow. These items are removed as one range.
+                        for (int i = row + 1; i < Items.Count && (item.row != null ? (Items[i] as GListViewItem).union > UnionState.Start : item.level < (Items[i] as GListViewItem).level); i++)
                         {
                             n++;
                         }
@@ -735,7 +1054,7 @@ namespace V.Forms
                     {
                         SelectedItems.Clear();
                     }
-                    AutoScrollMinSize = new Size(0, Items.Count * RowHeight);
+                    AutoScrollMinSize = new Size(0, Items.Count * itemHeight);
                     Invalidate();
                     OnHotRowChange();
                     Cursor.Current = Cursors.Default;
@@ -748,7 +1067,8 @@ namespace V.Forms
 		{
             try
             {
-                if (depth > Header.GroupCount)
+                // A folded union below the last group level adds one more level.
+                if (depth > groupCount + 1)
                 {
                     return -1;
                 }
@@ -759,20 +1079,14 @@ namespace V.Forms
                 for (int i = Items.Count - 1; i >= 0; i--)
                 {
                     GListViewItem item = Items[i] as GListViewItem;
-                    if (item.row != null)
+                    if (item.row != null && item.position == position)
                     {
-                        if (item.position == position)
-                        {
-                            return i;
-                        }
+                        return i;
                     }
-                    else
+                    if ((item.row == null || (item.union == UnionState.Start && !item.expanded)) && item.position <= position && position < (item.position + item.count))
                     {
-                        if (item.position <= position && position < (item.position + item.count))
-                        {
-                            Expand(i, true, false);
-                            return EnsureVisible(position, depth + 1);
-                        }
+                        Expand(i, true, false);
+                        return EnsureVisible(position, depth + 1);
                     }
                 }
             }
@@ -784,7 +1098,7 @@ namespace V.Forms
 		{
             try
             {
-                if (UpdateItems.Count > 0)
+                if (updateItems.Count > 0)
                 {
                     bool bSelect = false;
                     int scrollPos = -AutoScrollPosition.Y;
@@ -797,13 +1111,13 @@ namespace V.Forms
                         }
                     }
                     // Regrouping rebuilds Items with every group collapsed. The rows that were
-                    // shown before, and the rows queued in UpdateItems, are then reopened one by
+                    // shown before, and the rows queued in updateItems, are then reopened one by
                     // one through EnsureVisible. Queued rows are also selected. A null entry
                     // matches no view row, so it only forces the regroup.
                     Group();
-                    for (int i = 0; i < TableView.Count; i++)
+                    for (int i = 0; i < tableView.Count; i++)
                     {
-                        if (((bSelect = UpdateItems.Contains(TableView[i].Row)) || rowsVisible.Contains(TableView[i])))
+                        if (((bSelect = updateItems.Contains(tableView[i].Row)) || rowsVisible.Contains(tableView[i])))
                         {
                             int newItem = EnsureVisible(i, 0);
                             if (newItem > -1)
@@ -815,16 +1129,16 @@ namespace V.Forms
                                         // The scroll position is adjusted only for the first
                                         // selected row, so that row stays in view. The same clamp
                                         // as ScrollTo is used.
-                                        scrollPos = Math.Max(Math.Min(scrollPos, newItem * RowHeight), (newItem + 1) * RowHeight - Height);
+                                        scrollPos = Math.Max(Math.Min(scrollPos, newItem * itemHeight), (newItem + 1) * itemHeight - Height);
                                     }
                                     SelectedItems.Add(newItem);
                                 }
                             }
                         }
                     }
-                    AutoScrollMinSize = new Size(0, Items.Count * RowHeight);
+                    AutoScrollMinSize = new Size(0, Items.Count * itemHeight);
                     AutoScrollPosition = new Point(0, scrollPos);
-                    UpdateItems.Clear();
+                    updateItems.Clear();
                     Invalidate();
                     OnHotRowChange();
                 }
@@ -837,7 +1151,18 @@ namespace V.Forms
 
 		private void _Resize(object sender, System.EventArgs e)
 		{
+			RecalcColumnBounds();
 			Invalidate();
+		}
+
+		/// <summary>
+		/// True when x lies on the +/- glyph of a group line, the span from level * itemHeight to
+		/// (level + 1) * itemHeight, or on the glyph of a union's first line, the last itemHeight
+		/// of the row. OnPaint draws the glyphs there.
+		/// </summary>
+		private bool HitGlyph(GListViewItem item, int x)
+		{
+			return item != null && (item.row == null ? x > item.level * itemHeight && x < (item.level + 1) * itemHeight : item.union == UnionState.Start && x > ClientSize.Width - itemHeight);
 		}
 
 		private void _MouseDown(object sender, MouseEventArgs e)
@@ -849,7 +1174,7 @@ namespace V.Forms
 
 			capture = true;
             int newItem = HitTest(e.X, e.Y);
-			if (bDragDrop)
+			if (useDragDrop)
 			{
 				for (int iSelect = 0; iSelect < SelectedItems.Count; iSelect++)
 				{
@@ -861,15 +1186,18 @@ namespace V.Forms
 				if (item != null && item.row != null)
 				{
 					Select(newItem, true);
-					if (!teacherGlobal.playerActive && (e.Button & MouseButtons.Left) != 0)
+					// A press on a union's glyph does not start a drag; _Click opens the union.
+					if (!teacherGlobal.playerActive && (e.Button & MouseButtons.Left) != 0 && !HitGlyph(item, e.X))
 					{
-                        Point arg = PointToScreen(new System.Drawing.Point(e.X, e.Y));
-                        DragEventArgs arge = new DragEventArgs(new DataObject(item.row), 0, arg.X, arg.Y, DragDropEffects.Copy, DragDropEffects.Copy);
-						teacherGlobal.OnDragStart(this, arge);
+						DataObject data = CreateDragData(item.row);
+                        DragEventArgs arge = new DragEventArgs(data, 0, e.X, e.Y, DragDropEffects.Copy, DragDropEffects.Copy);
+						// The store's text is recorded, so Perform's DragStart finds the same row
+						// again.
+						teacherGlobal.OnDragStart(this, arge, data.GetData(DataFormats.Text) as string ?? String.Empty);
 						// DoDragDrop blocks until the drop ends, so OnDragEnd reports after the
 						// drop. During playback no real drag starts, and Perform handles DragStart
 						// instead.
-						DoDragDrop(item.row, DragDropEffects.Copy);
+						DoDragDrop(data, DragDropEffects.Copy);
 						teacherGlobal.OnDragEnd(this, arge);
 					}
 				}
@@ -906,11 +1234,11 @@ namespace V.Forms
 				// flag is spent by that move.
 				if (!m_keyPress)
 				{
-					HotRow = newItem;
+					hotRow = newItem;
 				}
 				m_keyPress = false;
 				GListViewItem item = (GListViewItem)(newItem > -1 && newItem < Items.Count ? Items[newItem] : null);
-				Cursor = item != null && item.row == null && e.X > item.level * Header.RowHeight && e.X < ((item.level + 1) * Header.RowHeight) ? Cursors.Hand : Cursors.Default;
+				Cursor = HitGlyph(item, e.X) ? Cursors.Hand : Cursors.Default;
 
 				if (item != null && item.row != null && item.row.Row != null)
 				{
@@ -934,14 +1262,14 @@ namespace V.Forms
 				{
 					bool bInvalidate = false;
                     int newItem = HitTest(e.X, e.Y);
-					if (newItem > -1 && HotRow > -1)
+					if (newItem > -1 && hotRow > -1)
 					{
                         // The range runs from the hot row to the row under the pointer. In Clear
                         // mode the hot row stays fixed as the anchor and rows outside the range
                         // are dropped. In Add and Remove modes the hot row follows the pointer, so
                         // each move covers only the rows swept since the last one.
-                        int firstRow = Math.Min(newItem, HotRow);
-                        int lastRow = Math.Max(newItem, HotRow);
+                        int firstRow = Math.Min(newItem, hotRow);
+                        int lastRow = Math.Max(newItem, hotRow);
 						if (m_selectionMode == SelectionMode.Clear)
 						{
 							for (int i = 0; i < SelectedItems.Count; i++)
@@ -954,7 +1282,7 @@ namespace V.Forms
 						}
 						else
 						{
-							HotRow = newItem;
+							hotRow = newItem;
 						}
                         for (int i = firstRow; i <= lastRow; i++)
 						{
@@ -979,7 +1307,7 @@ namespace V.Forms
 		{
 			// While the recording layer is active, the hot row is kept when the pointer leaves.
 			if (teacherGlobal.active) return;
-			HotRow = -1;
+			hotRow = -1;
 		}
 
 		private void _DragEnter(object sender, DragEventArgs e)
@@ -997,10 +1325,11 @@ namespace V.Forms
 		{
 			// Changes to detached rows, such as a row still being built by AddNew, are skipped.
 			if ((e.Row.RowState & DataRowState.Detached) == DataRowState.Detached) return;
-            GListViewHeader.ColumnInfo info = Header.FindColumnInfo(e.Column);
-			if (info != null && info.group)
+            VGListViewColumn info = FindColumn(e.Column);
+			// A change to a grouping column, or to the union column, regroups the row.
+			if ((info != null && info.group) || e.Column.ColumnName == m_union)
 			{
-				UpdateItems.Add(e.Row);
+				updateItems.Add(e.Row);
 			}
             // Each column change is committed at once. If that fails, all pending changes in the
             // table are rejected and the exception is passed on to the code that changed the
@@ -1008,7 +1337,7 @@ namespace V.Forms
             try {e.Row.EndEdit();}
 			catch(Exception exc)
 			{
-				Table.RejectChanges();
+				table.RejectChanges();
 				throw exc;
 			}
 		}
@@ -1016,15 +1345,19 @@ namespace V.Forms
 		private void _table_DefaultView_ListChanged(object sender, ListChangedEventArgs e)
 		{
 			// Items is not rebuilt here. Only the scroll area and the painting are refreshed.
-			AutoScrollMinSize = new Size(0, Items.Count * RowHeight);
+			AutoScrollMinSize = new Size(0, Items.Count * itemHeight);
 			Invalidate();
 		}
 
-		private void _header_HotColumnChange(object sender, EventArgs e)
+		/// <summary>
+		/// Repaints the column's strip over the whole height of the list.
+		/// </summary>
+		private void InvalidateColumn(int column)
 		{
-			if (Header.ColumnsInfo != null && Header.HotColumn > -1)
+			Rectangle bounds = GetColumnBounds(column);
+			if (!bounds.IsEmpty)
 			{
-				Invalidate(new Rectangle(Header.ColumnsInfo[Header.HotColumn].bounds.X, 0, Header.ColumnsInfo[Header.HotColumn].bounds.Width, ClientSize.Height));
+				Invalidate(new Rectangle(bounds.X, 0, bounds.Width, ClientSize.Height));
 			}
 		}
 
@@ -1034,8 +1367,8 @@ namespace V.Forms
 			Point pt = e is Teacher.MouseEventArgs ? new Point(((Teacher.MouseEventArgs)e).X, ((Teacher.MouseEventArgs)e).Y) : PointToClient(Cursor.Position);
             int newItem = HitTest(pt);
 			GListViewItem item = (GListViewItem)(newItem > -1 && newItem < Items.Count ? Items[newItem] : null);
-			// Only a click inside the glyph column toggles the group.
-			if (item != null && item.row == null && pt.X > item.level * Header.RowHeight && pt.X < ((item.level + 1) * Header.RowHeight))
+			// Only a click on a glyph toggles the group or the union.
+			if (HitGlyph(item, pt.X))
 			{
 				Expand(newItem, !item.expanded, true);
 			}
@@ -1051,7 +1384,7 @@ namespace V.Forms
 			if (item != null)
 			{
 				// A double-click anywhere right of the indent toggles the group.
-				if (item.row == null && pt.X > item.level * Header.RowHeight)
+				if (item.row == null && pt.X > item.level * itemHeight)
 				{
 					Expand(newItem, !item.expanded, true);
 				}
@@ -1072,59 +1405,59 @@ namespace V.Forms
 				if (Items.Count == 0) return;
 				// Navigation starts from the first selected item, or from the hot row when nothing
 				// is selected. From -1, Down gives 0. Every move is clamped to 0..Items.Count - 1.
-				int hotRow = SelectedItems.Count > 0 ? (int)SelectedItems[0] : HotRow;
+				int newRow = SelectedItems.Count > 0 ? (int)SelectedItems[0] : hotRow;
 				int oldScrollY = -AutoScrollPosition.Y;
 				if (e.KeyCode == Keys.Down)
 				{
-					hotRow = Math.Min(Math.Max(hotRow + 1, 0), Items.Count - 1);
+					newRow = Math.Min(Math.Max(newRow + 1, 0), Items.Count - 1);
 					m_keyPress = true;
 				}
 				if (e.KeyCode == Keys.Up)
 				{
-					hotRow = Math.Min(Math.Max(hotRow - 1, 0), Items.Count - 1);
+					newRow = Math.Min(Math.Max(newRow - 1, 0), Items.Count - 1);
 					m_keyPress = true;
 				}
 				if (e.KeyCode == Keys.Right)
 				{
 					// Right opens the group and steps onto its first child. Left steps up first
 					// and then collapses the row it lands on. Expand ignores record rows.
-					Expand(hotRow, true, true);
-					hotRow = Math.Min(Math.Max(hotRow + 1, 0), Items.Count - 1);
+					Expand(newRow, true, true);
+					newRow = Math.Min(Math.Max(newRow + 1, 0), Items.Count - 1);
 					m_keyPress = true;
 				}
 				if (e.KeyCode == Keys.Left)
 				{
-					hotRow = Math.Min(Math.Max(hotRow - 1, 0), Items.Count - 1);
+					newRow = Math.Min(Math.Max(newRow - 1, 0), Items.Count - 1);
 					m_keyPress = true;
-					Expand(hotRow, false, true);
+					Expand(newRow, false, true);
 				}
 				if (e.KeyCode == Keys.Home)
 				{
-					hotRow = 0;
+					newRow = 0;
 					m_keyPress = true;
 				}
 				if (e.KeyCode == Keys.End)
 				{
-					hotRow = Items.Count - 1;
+					newRow = Items.Count - 1;
 					m_keyPress = true;
 				}
 				if (e.KeyCode == Keys.PageDown)
 				{
 					// Moves by the visible row count minus the two spare rows. For example, a
 					// height of 190 gives 12 - 2 = 10 rows.
-					hotRow = Math.Min(Math.Max(hotRow + GetVisibleRowCount(Rectangle.Empty) - 2, 0), Items.Count - 1);
+					newRow = Math.Min(Math.Max(newRow + GetVisibleRowCount(Rectangle.Empty) - 2, 0), Items.Count - 1);
 					m_keyPress = true;
 				}
 				if (e.KeyCode == Keys.PageUp)
 				{
-					hotRow = Math.Min(Math.Max(hotRow - GetVisibleRowCount(Rectangle.Empty) + 2, 0), Items.Count - 1);
+					newRow = Math.Min(Math.Max(newRow - GetVisibleRowCount(Rectangle.Empty) + 2, 0), Items.Count - 1);
 					m_keyPress = true;
 				}
 				if (m_keyPress)
 				{
 					Deselect();
-					Select(hotRow, true);
-					ScrollTo(HotRow = hotRow, oldScrollY);
+					Select(newRow, true);
+					ScrollTo(hotRow = newRow, oldScrollY);
 					OnHotRowChange();
 				}
 			}
@@ -1133,6 +1466,13 @@ namespace V.Forms
 
 		public void Perform(ActionType actionType, EventArgs e)
 		{
+			if (actionType == ActionType.Reset)
+			{
+				capture = false;
+				hotRow = -1;
+				Cursor = Cursors.Default;
+				return;
+			}
 			if (e is FormEventArgs)
 			{
 				FormEventArgs f = e as FormEventArgs;
@@ -1169,15 +1509,28 @@ namespace V.Forms
 					_DoubleClick(this, me);
 					break;
 					case ActionType.DragStart:
+					// The recorded text names the row, so the same row is dragged and shown
+					// selected even when the list is grouped or scrolled otherwise than while
+					// recording. Without a store or a match, the row under the pointer is used.
+					DataRowView dragRow = dropDataStore != null ? dropDataStore.StringToDataRow(this, me is Teacher.MouseEventArgs ? ((Teacher.MouseEventArgs)me).param : null) : null;
+					if (dragRow != null && !selection.Contains(dragRow.Row))
+					{
+						Deselect();
+						Select(dragRow.Row);
+					}
                     int newItem = HitTest(me.X, me.Y);
 					GListViewItem item = (GListViewItem)(newItem > -1 && newItem < Items.Count ? Items[newItem] : null);
-					if (item != null && item.row != null)
+					if (dragRow == null && item != null)
 					{
-						teacherGlobal.dragedObject = new DataObject(item.row);
+						dragRow = item.row;
+					}
+					if (dragRow != null)
+					{
+						teacherGlobal.dragedObject = CreateDragData(dragRow);
 					}
 					break;
 					case ActionType.DragOver:
-					Cursor = DiagramControl.cursorDragCopy;
+					Cursor = VCoreWnd.cursorDragCopy;
 					break;
 					case ActionType.DragEnd:
 					teacherGlobal.dragedObject = null;
