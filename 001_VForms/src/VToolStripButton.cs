@@ -38,6 +38,7 @@ namespace V.Forms
             DisplayStyle = ToolStripItemDisplayStyle.Image;
             description = item.description;
             ToolTipText = Text + " " + (sman != null ? sman.RegisterShortcut(Marshal.PtrToStringAuto(VCoreAPI.tools_Shortcut(tool)), this, null) : null);
+            item.Image = null;
             item.Dispose();
         }
         public VToolStripButton(UInt64 cid, UInt64 gid, string text, string langID, string shortcut, VShortcutManager sman, Image image, EventHandler onClick) : base(text, image, onClick)
