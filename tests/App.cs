@@ -31,6 +31,8 @@ namespace VCrash.Tests
 						ready.Set();
 						Application.Run(s_form);
 					});
+					// Closes the window as the end of Main does, so nothing is left to finalizers.
+					AppDomain.CurrentDomain.ProcessExit += delegate { s_form.Invoke((MethodInvoker)delegate { s_form.Close(); s_form.Dispose(); }); };
 					thread.SetApartmentState(ApartmentState.STA);
 					thread.IsBackground = true;
 					thread.Start();

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using V.Forms;
 using Xunit;
@@ -19,6 +21,18 @@ namespace VCrash.Tests
 				Assert.NotNull(menu.FindItemByClassID(0x9000000000000000UL | newTool));
 				Assert.NotNull(top.FindItemByClassID(newTool));
 				Assert.Equal(VCoreAPI.topControl, App.Form);
+			});
+		}
+
+		[Fact]
+		public void StartBindsEveryEngineExportAndTheWin32Calls()
+		{
+			App.Run(() =>
+			{
+				FieldInfo[] exports = typeof(VCoreAPI).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)).ToArray();
+				Assert.Equal(152, exports.Length);
+				Assert.All(exports, f => Assert.NotNull(f.GetValue(null)));
+				Assert.Equal(0, VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Escape) & 0x8000);
 			});
 		}
 	}

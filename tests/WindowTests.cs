@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using V.Forms;
+using Xunit;
+
+namespace VCrash.Tests
+{
+	/// <summary>Jobs 1 (config.xml), 11 (themes), 12 (language), 13 (show/hide panels).</summary>
+	public class WindowTests
+	{
+		static string ConfigPath { get { return Config.configGlobal.BuildPath("config.xml", false); } }
+
+		static void ClickMenu(ulong classID)
+		{
+			App.Field<VMenuStrip>(App.Form, "vMenuStrip").FindItemByClassID(classID).PerformClick();
+		}
+
+		[Fact]
+		public void ThemeMenuRestylesTheWindowAndConfigKeepsIt()
+		{
+			App.Run(() =>
+			{
+				ClickMenu(0x9000022600000004UL);	// Window > Theme > Gray
+				Assert.Equal("gray", VToolStripRenderer.toolStripRenderer.theme);
+				Assert.Equal(VToolStripRenderer.toolStripRenderer.backColor, App.Form.BackColor);
+				Assert.Equal(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VCoreAPI.wnd_GetColor(0));
+				Config.Save();
+				Assert.Contains("<Theme>gray</Theme>", File.ReadAllText(ConfigPath));
+
+				ClickMenu(0x9000022600000001UL);	// Vista Black
+				Assert.Equal("black", VToolStripRenderer.toolStripRenderer.theme);
+				Config.Load();
+				Assert.Equal("gray", VToolStripRenderer.toolStripRenderer.theme);
+				ClickMenu(0x9000022600000003UL);	// Classic
+			});
+		}
+
+		[Fact]
+		public void BrokenOrMissingConfigKeepsTheCurrentSettings()
+		{
+			App.Run(() =>
+			{
+				string theme = VToolStripRenderer.toolStripRenderer.theme;
+				File.WriteAllText(ConfigPath, "<Config><Theme>");
+				Config.Load();
+				File.Delete(ConfigPath);
+				Config.Load();
+				Assert.Equal(theme, VToolStripRenderer.toolStripRenderer.theme);
+			});
+		}
+
+		[Fact]
+		public void LanguageFormAppliesADictionaryToMenusAndTabs()
+		{
+			App.Run(() =>
+			{
+				string[] listed = null;
+				Timer timer = new Timer();
+				timer.Tick += delegate
+				{
+					LangForm form = Application.OpenForms.OfType<LangForm>().FirstOrDefault();
+					if (form == null) return;
+					timer.Stop();
+					ListBox list = App.Field<ListBox>(form, "m_list");
+					listed = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+					list.SelectedItem = "Deutsch";
+					(form.AcceptButton as Button).PerformClick();
+				};
+				timer.Start();
+				ClickMenu(0x9000023F000000C8UL);	// Window > Language
+				Assert.Contains("English", listed);
+				Assert.Equal("Deutsch", Config.configGlobal.language);
+				VMenuStrip menu = App.Field<VMenuStrip>(App.Form, "vMenuStrip");
+				Assert.Contains("Hilfe", menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+				Assert.Equal("Fahrzeuge", App.Field<VTabPage>(App.Form, "vehiclesTabPage").Text);
+
+				// A dictionary folder with no files leaves every text at its default.
+				Directory.CreateDirectory(Path.Combine(Config.configGlobal.rootPath, "lang", "Empty"));
+				Config.configGlobal.language = "Empty";
+				Assert.Equal("vehicles", App.Field<VTabPage>(App.Form, "vehiclesTabPage").Text);
+				Config.configGlobal.language = "English";
+				Assert.Contains("Help", menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+			});
+		}
+
+		[Fact]
+		public void F10HidesAndRestoresThePanels()
+		{
+			App.Run(() =>
+			{
+				VSplitContainer left = App.Field<VSplitContainer>(App.Form, "vSplitContainer1");
+				VSplitContainer right = App.Field<VSplitContainer>(App.Form, "vSplitContainer2");
+				bool collapsed = left.collapsed;
+				Message msg = new Message();
+				Assert.True((bool)App.Call(App.Form, "ProcessCmdKey", msg, Keys.F10));
+				Assert.Equal(!collapsed, left.collapsed);
+				Assert.Equal(!collapsed, right.collapsed);
+				App.Call(App.Form, "ProcessCmdKey", msg, Keys.F10);
+				Assert.Equal(collapsed, left.collapsed);
+			});
+		}
+	}
+}
