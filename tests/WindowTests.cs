@@ -65,7 +65,7 @@ namespace VCrash.Tests
 					ListBox list = App.Field<ListBox>(form, "m_list");
 					listed = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
 					list.SelectedItem = "Deutsch";
-					(form.AcceptButton as Button).PerformClick();
+					form.AcceptButton.PerformClick();
 				};
 				timer.Start();
 				ClickMenu(0x9000023F000000C8UL);	// Window > Language

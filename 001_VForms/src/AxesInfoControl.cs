@@ -12,7 +12,8 @@ using HTMLTouchscreen;
 namespace V.Forms
 {
 	/// <summary>
-	/// Summary description for AxesInfoControl.
+	/// Bordered box that sizes itself to its font whenever it is resized, with a down and an up
+	/// toggle button that raise plusMinusClicked.
 	/// </summary>
 	public class AxesInfoControl : System.Windows.Forms.UserControl, vc22_w.ae
 	{

@@ -7,7 +7,7 @@ using System.Drawing.Imaging;
 
 namespace V.Forms
 {
-	public class Button : System.Windows.Forms.Button, Teacher.IPerformAction
+	public class Button : System.Windows.Forms.Button, Teacher.VIPerformAction
 	{
 		#region "Static Members"
 		protected static ImageList m_controlImages;

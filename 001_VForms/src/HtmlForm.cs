@@ -31,7 +31,7 @@ namespace V.Forms
                 GoogleSettingsForm dlg = new GoogleSettingsForm(s_apiKey);
                 if (dlg.ShowDialog(this) == DialogResult.OK) s_apiKey = dlg.apiKey;
             });
-            Button ok = new Button(), cancel = new Button();
+            System.Windows.Forms.Button ok = new System.Windows.Forms.Button(), cancel = new System.Windows.Forms.Button();
             ok.Text = "OK";
             ok.DialogResult = DialogResult.OK;
             cancel.Text = "Cancel";

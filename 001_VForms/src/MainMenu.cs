@@ -13,7 +13,7 @@ namespace V.Forms
 		{
 			get
 			{
-				return new MenuItem.MenuItemCollection(MenuItems);
+				return new MenuItem.MenuItemCollection(this);
 			}
 		}
 	}

@@ -13,11 +13,6 @@ using V.Lang;
 namespace V.Forms
 {
 	/// <summary>
-	/// Names the glyphs a control can draw; nothing else in this form uses it.
-	/// </summary>
-	public enum ControlImages { DropDown, Checkmark, Bullet }
-
-	/// <summary>
 	/// Floating tool window that stacks controls top to bottom, widens them to one shared label
 	/// column and forwards their events to its owner.
 	/// </summary>

@@ -21,7 +21,7 @@ namespace VCrash
 			this.ShowInTaskbar					= false;
 			this.BackColor						= VToolStripRenderer.toolStripRenderer.backColor;
 			this.m_list.Dock					= DockStyle.Fill;
-			Button								ok					= new Button();
+			System.Windows.Forms.Button			ok					= new System.Windows.Forms.Button();
 			ok.Text								= "OK";
 			ok.Dock								= DockStyle.Bottom;
 			ok.DialogResult						= DialogResult.OK;
