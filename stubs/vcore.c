@@ -320,7 +320,7 @@ static const struct { const char *icon, *text, *lang, *shortcut; } g_subtypes[4]
 typedef struct { const char *name, *lang; int postid, sel, show, type, level, dimx, dimy, color; } TvElem;
 static TvElem g_tv[2][8];
 static int g_ntv[2], g_tvmode, g_tvw = 400, g_tvh = 300, g_tvdrag, g_tvx, g_tvy;
-static double g_vp[4] = { 0, -10, 10, 80 };
+static double g_vp[4] = { 0, -70, 10, 80 };     /* y is the negated value at the top edge, as VAxisControl shows it */
 static void tview_default(void)
 {
 	static const TvElem d0[] = {
@@ -520,7 +520,7 @@ static void reset_all(int tools)
 	for (int m = 0; m < 4; m++) { props_reset(m); g_pcur[m] = 0; }
 	tview_default();
 	g_t = 0; g_tmax = 10; g_modified = 0; g_path[0] = 0; g_added = 0;
-	g_vp[0] = 0; g_vp[1] = -10; g_vp[2] = 10; g_vp[3] = 80;
+	g_vp[0] = 0; g_vp[1] = -70; g_vp[2] = 10; g_vp[3] = 80;
 	if (tools) { g_grid = 0; g_sub = 1; }
 	g_job = 0; g_status[0] = g_tip[0] = 0; g_zoom = 1;
 	g_flags |= 0x1 | 0x4 | 0x8 | 0x20 | 0x40 | 0x2000 | 0x200000 | 0x800000;
@@ -797,7 +797,7 @@ EXPORT void tools_Click(u64 cid)
 		if (g_job == 1) { job_finish(1); raise_(0x800000); }
 	} else if (cid == T_FIT) {
 		double top = prop(0, 3)->d * 1.1 + 5;
-		g_vp[0] = 0; g_vp[1] = -5; g_vp[2] = g_tmax; g_vp[3] = top + 5;
+		g_vp[0] = 0; g_vp[1] = -top; g_vp[2] = g_tmax; g_vp[3] = top + 5;
 		raise_(0x400 | 0x800);
 	} else if (cid == T_SHOWALL) {
 		for (int i = 0; i < g_ntv[g_tvmode]; i++) g_tv[g_tvmode][i].show = 1;
@@ -1177,7 +1177,7 @@ EXPORT void tview_MouseMove(void *h, int x, int y, int d, int fl)
 	(void)h; (void)d;
 	if (g_tvdrag && (fl & 1)) {                      /* left drag pans the viewport */
 		g_vp[0] -= (x - g_tvx) * g_vp[2] / g_tvw;
-		g_vp[1] += (y - g_tvy) * g_vp[3] / g_tvh;
+		g_vp[1] -= (y - g_tvy) * g_vp[3] / g_tvh;
 		g_tvx = x; g_tvy = y;
 		raise_(0x400);
 	}

@@ -19,6 +19,13 @@ namespace V.Forms
             this.AutoSize = false;
         }
 
+        // Mono's strip layout sizes every item by its preferred size, which a UserControl reports
+        // as 0x0; without AutoSize the preferred size is the item's own size.
+        public override System.Drawing.Size GetPreferredSize(System.Drawing.Size constrainingSize)
+        {
+            return AutoSize ? base.GetPreferredSize(constrainingSize) : Size;
+        }
+
         public override string Text
         {
             get { if (Control is VIToolStripControl) return (Control as VIToolStripControl).Text; else return string.Empty; }
