@@ -1085,7 +1085,7 @@ item.Checked	= true;
 				{
 					if(m_demo != null)
 						m_demo.Stop();
-					if((m_demo = new DemoLoop(Config.configGlobal.BuildPath(@"help\demo.xml", false))) != null)
+					if((m_demo = new DemoLoop(Config.configGlobal.BuildPath(@"Help\demo.xml", false))) != null)
 						m_demo.Start();
 				}
 			}
@@ -1509,7 +1509,7 @@ item.Checked	= true;
                     string[] data;
                     if ((data = (args.param == null ? null : args.param.Split(new char[] { ';' }, 2))) != null && data.Length > 1)
                     {
-                        string path = Config.configGlobal.BuildPath(data[1], false);
+                        string path = Config.configGlobal.BuildPath(data[1], false).ToLower();
                         if(ulong.Parse(data[0]) == 0x800000000000000DUL)
 			                SelectPath(galleryTreeView, galleryTreeView.rootNode, path);
                     }
