@@ -239,6 +239,34 @@ namespace VCrash.Tests
 		}
 
 		[Fact]
+		public void PrintPreviewOfTheDiagramRendersItsPage()
+		{
+			App.Run(() =>
+			{
+				DiagramForm form = OpenDiagram();
+				try
+				{
+					int pages = 0;
+					App.Field<DiagramForm.VPrintDiagramDocument>(form, "m_diagramDocument").PrintPage += delegate { pages++; };
+					int ticks = 0;
+					Timer timer = new Timer();
+					timer.Tick += delegate
+					{
+						PreviewForm preview = Application.OpenForms.OfType<PreviewForm>().FirstOrDefault();
+						if ((preview == null || pages == 0) && ++ticks < 50) return;
+						timer.Stop();
+						foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != App.Form && f != form).ToArray()) open.Close();
+					};
+					timer.Start();
+					App.Call(form, "_print_Preview", null, EventArgs.Empty);
+					timer.Stop();
+					Assert.Equal(1, pages);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		[Fact]
 		public void PrintEntriesFollowTheEngineAndWaitForBackgroundWork()
 		{
 			App.Run(() =>
