@@ -32,7 +32,7 @@ namespace VCrash.Tests
 						Application.Run(s_form);
 					});
 					// Closes the window as the end of Main does, so nothing is left to finalizers.
-					AppDomain.CurrentDomain.ProcessExit += delegate { s_form.Invoke((MethodInvoker)delegate { s_form.Close(); s_form.Dispose(); }); };
+					AppDomain.CurrentDomain.ProcessExit += delegate { s_form.BeginInvoke((MethodInvoker)delegate { s_form.Close(); s_form.Dispose(); }).AsyncWaitHandle.WaitOne(5000); };
 					thread.SetApartmentState(ApartmentState.STA);
 					thread.IsBackground = true;
 					thread.Start();

@@ -25,6 +25,7 @@ namespace V.Forms
             map.BorderStyle = BorderStyle.FixedSingle;
             ToolStrip strip = new ToolStrip();
             strip.Renderer = VToolStripRenderer.toolStripRenderer;
+            m_place.MinimumSize = new Size(240, 0);
             strip.Items.Add(new ToolStripControlHost(m_place));
             strip.Items.Add(Language.languageGlobal.GetMenuItem("gmap_key", "API key"), Properties.Resources.google_set, delegate
             {

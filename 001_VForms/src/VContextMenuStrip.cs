@@ -404,7 +404,9 @@ namespace V.Forms
 
 				if((n & 0x40000000) != 0)
 				{
-					VCoreAPI.SetToolTipText(this, VCoreAPI.EvalParamsString(Marshal.PtrToStringAuto(VCoreAPI.wnd_ToolTipText())));
+					// Shown through the main window: a tooltip needs a control inside a form, and
+					// the menu is a window of its own.
+					VCoreAPI.SetToolTipText(VCoreAPI.topControl, VCoreAPI.EvalParamsString(Marshal.PtrToStringAuto(VCoreAPI.wnd_ToolTipText())));
 				}
 
 				if((n & 0x200) != 0)
