@@ -6,7 +6,7 @@
  * curves, one background job) for every job of the program to show a result computed from
  * the user's input. Built with gcc as a shared library named VCore.dll (an ELF .so):
  *     gcc -shared -fPIC -O2 -o VCore.dll vcore.c
- * Signatures: /work/shared/notes/engine-api.txt. Strings in are UTF-8; strings out live in
+ * Signatures: the delegates of 001_VForms/src/VCoreAPI.cs. Strings in are UTF-8; strings out live in
  * static buffers and are never freed by the caller; UTF-16 (char16_t) where the caller reads
  * with PtrToStringUni (props_Info with menu==0, core_CtrlInfo). Numbers in texts and files
  * always use '.', whatever the C locale.
