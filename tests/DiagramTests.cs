@@ -273,7 +273,6 @@ namespace VCrash.Tests
 			{
 				DiagramForm form = OpenDiagram();
 				string shown = null;
-				Timer timer = new Timer();
 				try
 				{
 					VToolStrip strip = App.Field<VToolStrip>(form, "m_toolStrip");
@@ -282,21 +281,11 @@ namespace VCrash.Tests
 					Assert.NotNull(strip.FindItemByClassID(0x37200000004UL));	// page setup
 
 					VCoreAPI.tools_Click(SimTool);
-					timer.Tick += delegate
-					{
-						Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
-						if (box == null) return;
-						timer.Stop();
-						shown = App.Field<string>(box, "msgbox_text");
-						box.Close();
-					};
-					timer.Start();
-					print.PerformClick();
+					Dialogs.Answer(() => print.PerformClick(), box => { shown = App.Field<string>(box, "msgbox_text"); Dialogs.Click(box, "OK"); });
 					Assert.Equal(Language.languageGlobal.GetExpresion("wait_threads", "Please, wait for all threads to finish!"), shown);
 				}
 				finally
 				{
-					timer.Stop();
 					VCoreAPI.tools_Click(SimStopTool);
 					VToolStripRenderer.OnUpdateUI();
 					form.Close();

@@ -56,19 +56,13 @@ namespace VCrash.Tests
 			App.Run(() =>
 			{
 				string[] listed = null;
-				Timer timer = new Timer();
-				timer.Tick += delegate
+				Dialogs.Answer(() => ClickMenu(0x9000023F000000C8UL), form =>	// Window > Language
 				{
-					LangForm form = Application.OpenForms.OfType<LangForm>().FirstOrDefault();
-					if (form == null) return;
-					timer.Stop();
 					ListBox list = App.Field<ListBox>(form, "m_list");
 					listed = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
 					list.SelectedItem = "Deutsch";
 					form.AcceptButton.PerformClick();
-				};
-				timer.Start();
-				ClickMenu(0x9000023F000000C8UL);	// Window > Language
+				});
 				Assert.Contains("English", listed);
 				Assert.Equal("Deutsch", Config.configGlobal.language);
 				VMenuStrip menu = App.Field<VMenuStrip>(App.Form, "vMenuStrip");
