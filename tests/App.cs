@@ -19,6 +19,8 @@ namespace VCrash.Tests
 	public static class App
 	{
 		static MainForm s_form;
+		/// <summary>The language the start read from config.xml, before any test changed it.</summary>
+		public static string StartLanguage;
 
 		public static MainForm Form
 		{
@@ -30,6 +32,7 @@ namespace VCrash.Tests
 					Thread thread = new Thread(() =>
 					{
 						s_form = Program.Start();
+						StartLanguage = Config.configGlobal.language;
 						s_form.Show();
 						ready.Set();
 						Application.Run(s_form);

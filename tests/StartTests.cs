@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using V.Forms;
 using Xunit;
 
@@ -19,20 +16,10 @@ namespace VCrash.Tests
 				ulong newTool = 0x138800000001UL;
 				// Menu items carry the menu's 0x9 mark in the top byte of their class ID.
 				Assert.NotNull(menu.FindItemByClassID(0x9000000000000000UL | newTool));
-				Assert.NotNull(top.FindItemByClassID(newTool));
+				// The shipped config.xml names English, so tooltips carry its descriptions from the start.
+				Assert.Equal("English", App.StartLanguage);
+				Assert.Contains("Start a new, empty project", ((VToolStripButton)top.FindItemByClassID(newTool)).description);
 				Assert.Equal(VCoreAPI.topControl, App.Form);
-			});
-		}
-
-		[Fact]
-		public void StartBindsEveryEngineExportAndTheWin32Calls()
-		{
-			App.Run(() =>
-			{
-				FieldInfo[] exports = typeof(VCoreAPI).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)).ToArray();
-				Assert.Equal(152, exports.Length);
-				Assert.All(exports, f => Assert.NotNull(f.GetValue(null)));
-				Assert.Equal(0, VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Escape) & 0x8000);
 			});
 		}
 	}

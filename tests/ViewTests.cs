@@ -102,6 +102,14 @@ namespace VCrash.Tests
 				VCoreAPI.props_GetValueBool(0, Props, 6, out on);
 				Assert.Equal(1, on);
 
+				// Add marker makes the engine rebuild the menu; the old editors are disposed, so none
+				// is left to take the keyboard focus back.
+				Control velocity = ((ToolStripControlHost)menu.Items[1]).Control;
+				VToolButtonControl marker = (VToolButtonControl)((ToolStripControlHost)menu.Items[8]).Control;
+				App.Call(marker, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, marker.Width / 2, marker.Height / 2, 0));
+				Assert.True(velocity.IsDisposed);
+				Assert.Equal(9, menu.Items.Count);
+
 				Mouse("OnMouseMove", MouseButtons.None, 200, 10);
 				object tip = typeof(ToolTip).GetField("tooltip_window", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(VCoreAPI.toolTip);
 				Assert.Equal("Under the cursor: " + ToolsTests.Element(3), ((Control)tip).Text);

@@ -21,7 +21,13 @@ namespace VCrash.Tests
 		{
 			App.Run(() =>
 			{
-				ClickMenu(0x9000022600000004UL);	// Window > Theme > Gray
+				// Window > Theme > Gray, picked in the open submenu: the pick closes the whole menu.
+				ToolStripItem gray = App.Field<VMenuStrip>(App.Form, "vMenuStrip").FindItemByClassID(0x9000022600000004UL);
+				ToolStripDropDownItem theme = (ToolStripDropDownItem)gray.OwnerItem, window = (ToolStripDropDownItem)theme.OwnerItem;
+				window.ShowDropDown();
+				theme.ShowDropDown();
+				gray.PerformClick();
+				Assert.False(window.DropDown.Visible);
 				Assert.Equal("gray", VToolStripRenderer.toolStripRenderer.theme);
 				Assert.Equal(VToolStripRenderer.toolStripRenderer.backColor, App.Form.BackColor);
 				Assert.Equal(VToolStripRenderer.toolStripRenderer.frameColor.ToArgb(), VCoreAPI.wnd_GetColor(0));
@@ -56,6 +62,7 @@ namespace VCrash.Tests
 			App.Run(() =>
 			{
 				string[] listed = null;
+				Control time = App.Field<VToolStripControlHost>(App.Form, "m_time").Control;
 				Dialogs.Answer(() => ClickMenu(0x9000023F000000C8UL), form =>	// Window > Language
 				{
 					ListBox list = App.Field<ListBox>(form, "m_list");
@@ -68,6 +75,8 @@ namespace VCrash.Tests
 				VMenuStrip menu = App.Field<VMenuStrip>(App.Form, "vMenuStrip");
 				Assert.Contains("Hilfe", menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
 				Assert.Equal("Fahrzeuge", App.Field<VTabPage>(App.Form, "vehiclesTabPage").Text);
+				// The rebuilt strips hold a new time slider; the old one is disposed, not left to a finalizer.
+				Assert.True(time.IsDisposed);
 
 				// A dictionary folder with no files leaves every text at its default.
 				Directory.CreateDirectory(Path.Combine(Config.configGlobal.rootPath, "lang", "Empty"));

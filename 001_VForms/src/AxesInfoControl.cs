@@ -12,8 +12,7 @@ using HTMLTouchscreen;
 namespace V.Forms
 {
 	/// <summary>
-	/// Bordered box that sizes itself to its font whenever it is resized, with a down and an up
-	/// toggle button that raise plusMinusClicked.
+	/// Summary description for AxesInfoControl.
 	/// </summary>
 	public class AxesInfoControl : System.Windows.Forms.UserControl, vc22_w.ae
 	{

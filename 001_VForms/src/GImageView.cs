@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
 using System.IO;
-using static V.Forms.Teacher;
+using Teacher;
 
 namespace V.Forms
 {

@@ -54,7 +54,7 @@ namespace V.Forms
 				hyy = realBoundsX.Bottom + (int)(headerHeight);
 				e.Graphics.Clip = new Region(e.MarginBounds);
 
-				e.Graphics.DrawString(string.Format(Language.languageGlobal.GetFormat("license", "{0} license: {1}"), System.Windows.Forms.Application.ProductName, m_diagramControl.diagrams.license), m_diagramControl.Font, Brushes.Black, e.MarginBounds.Left, e.MarginBounds.Top);
+				e.Graphics.DrawString(string.Format(V.Lang.Language.languageGlobal.GetFormat("license", "{0} license: {1}"), System.Windows.Forms.Application.ProductName, m_diagramControl.diagrams.license), m_diagramControl.Font, Brushes.Black, e.MarginBounds.Left, e.MarginBounds.Top);
 
 				// Draw footer
 				if(m_diagramControl.selectedDiagrams != null && m_diagramControl.selectedDiagrams.Length > 0)

@@ -271,6 +271,8 @@ namespace V.Forms
 				try
 				{
 					SuspendLayout();
+					// The old editors are disposed, so none is left alive to take the focus back.
+					for(int i = Items.Count - 1; i >= 0; i--) Items[i].Dispose();
 					Items.Clear();
 					if((m_wrapers=wrapers)!=null)
 					{

@@ -49,7 +49,7 @@ namespace V.Forms
 
 		protected override ToolStripDropDown CreateDefaultDropDown ()
 		{
-			return new VToolStripDropDownMenu ();
+			return new VToolStripDropDownMenu { OwnerItem = this };
 		}
 
 		protected override void OnMouseDown (MouseEventArgs e)

@@ -43,7 +43,7 @@ namespace V.Forms
 
 		protected override ToolStripDropDown CreateDefaultDropDown()
 		{
-			return new VToolStripDropDownMenu();
+			return new VToolStripDropDownMenu { OwnerItem = this };
 		}
 		protected override void OnMouseDown(MouseEventArgs e)
 		{

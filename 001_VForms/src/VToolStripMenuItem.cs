@@ -143,7 +143,7 @@ namespace V.Forms
         #region VToolStripDropDownMenu
         protected override ToolStripDropDown CreateDefaultDropDown()
         {
-            return new VToolStripDropDownMenu();
+            return new VToolStripDropDownMenu { OwnerItem = this };
         }
         #endregion VToolStripDropDownMenu
 

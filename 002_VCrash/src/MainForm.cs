@@ -443,6 +443,7 @@ item.Checked	= true;
 				this.vMenuStrip.SuspendLayout();
 				this.topToolStrip.SuspendLayout();
 				this.bottomToolStrip.SuspendLayout();
+				if(this.m_time != null) this.m_time.Dispose();
 				this.vMenuStrip.Items.Clear();
 				this.topToolStrip.Items.Clear();
 				this.bottomToolStrip.Items.Clear();
