@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Drawing.Text;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -215,6 +216,7 @@ namespace VCrash.Tests
 						if (VCoreAPI.tview_ElementColor(i, out c) != 0) colors.Add(c);
 					Assert.Equal(colors.Count, doc.legend.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length);
 
+					doc.PrintController = new PreviewPrintController();	// drawn on a bitmap, as for the preview
 					using (Bitmap page = new Bitmap(1100, 850))
 					{
 						using (Graphics g = Graphics.FromImage(page))
@@ -239,31 +241,41 @@ namespace VCrash.Tests
 		}
 
 		[Fact]
-		public void PrintPreviewOfTheDiagramRendersItsPage()
+		public void PrintAndPreviewEachDrawTheirOwnPage_ThePrintedPdfHoldsTheLegend()
 		{
+			string pdfs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+			Func<int> count = () => Directory.Exists(pdfs) ? Directory.GetFiles(pdfs, "*.pdf").Length : 0;
+			int printed = count();
+			string legend = null;
 			App.Run(() =>
 			{
 				DiagramForm form = OpenDiagram();
 				try
 				{
-					int pages = 0;
-					App.Field<DiagramForm.VPrintDiagramDocument>(form, "m_diagramDocument").PrintPage += delegate { pages++; };
-					int ticks = 0;
-					Timer timer = new Timer();
-					timer.Tick += delegate
-					{
-						PreviewForm preview = Application.OpenForms.OfType<PreviewForm>().FirstOrDefault();
-						if ((preview == null || pages == 0) && ++ticks < 50) return;
-						timer.Stop();
-						foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != App.Form && f != form).ToArray()) open.Close();
-					};
-					timer.Start();
-					App.Call(form, "_print_Preview", null, EventArgs.Empty);
-					timer.Stop();
-					Assert.Equal(1, pages);
+					DiagramForm.VPrintDiagramDocument doc = App.Field<DiagramForm.VPrintDiagramDocument>(form, "m_diagramDocument");
+					List<bool> pages = new List<bool>();	// each page drawn: for the preview or for the printer
+					doc.PrintPage += delegate { pages.Add(doc.PrintController.IsPreview); };
+					Action<Form> preview = f => App.Field<PrintPreviewControl>(f, "m_printPreviewControl").Refresh();
+					Dialogs.Answer(() => App.Call(form, "_print", null, EventArgs.Empty));	// cancelled
+					Dialogs.Answer(() => App.Call(form, "_print", null, EventArgs.Empty), Dialogs.Press("OK"));
+					Dialogs.Answer(() => App.Call(form, "_print_Preview", null, EventArgs.Empty),
+						f => { preview(f); App.Field<ToolStripItem>(f, "m_btnPrint").PerformClick(); f.Close(); }, Dialogs.Press("OK"));
+					Dialogs.Answer(() => App.Call(form, "_print_Preview", null, EventArgs.Empty), f => { preview(f); f.Close(); });
+					Assert.Equal(new[] { false, true, false, true }, pages);
+					legend = doc.legend.Split('\n').Last(l => l.Length > 0).Split('#')[1];
 				}
 				finally { form.Close(); }
 			});
+			// The CUPS-PDF printer writes each print as a PDF; its text is where the page put it.
+			for (int i = 0; i < 600 && count() < printed + 2; i++) System.Threading.Thread.Sleep(100);
+			string pdf = Directory.GetFiles(pdfs, "*.pdf").OrderBy(File.GetLastWriteTime).Last();
+			System.Threading.Thread.Sleep(500);
+			System.Diagnostics.Process text = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+			string page = text.StandardOutput.ReadToEnd();
+			Assert.Equal(printed + 2, count());
+			Assert.Contains("only for student purpose", page);
+			Assert.Contains(legend, page);
+			Assert.Contains("1.000", page);	// an axis number
 		}
 
 		[Fact]

@@ -1139,6 +1139,8 @@ namespace V.Forms
 					d.Document = m_diagramDocument;
 					if(d.ShowDialog() == DialogResult.OK)
 					{
+						// A fresh controller: Mono's preview and print dialog leave theirs on the document.
+						d.Document.PrintController = new PrintControllerWithStatusDialog(new StandardPrintController());
 						d.Document.Print();
 					}
 					d.Dispose();
@@ -1170,6 +1172,9 @@ namespace V.Forms
 					if(m_diagramDocument != null)
 					{
 						m_diagramDocument.legend = BuildLegend(m_ctrlsTreeView.rootNode);
+						// Mono's preview uses a status-dialog controller it finds on the document
+						// instead of its own, so the document gets a plain one first.
+						m_diagramDocument.PrintController = new StandardPrintController();
 					}
 					PreviewForm d = new PreviewForm();
 					d.Document = m_diagramDocument;
@@ -1316,6 +1321,13 @@ namespace V.Forms
 				base.OnPrintPage (e);
 				try
 				{
+					// Mono's printing (libgdiplus) places text in points while lines follow the page
+					// unit (1/100 inch); in points scaled by 0.72 both land alike, the fonts 0.72 times smaller.
+					if(!PrintController.IsPreview && Type.GetType("Mono.Runtime") != null)
+					{
+						e.Graphics.PageUnit = GraphicsUnit.Point;
+						e.Graphics.ScaleTransform(0.72f, 0.72f);
+					}
 					string license = Marshal.PtrToStringAuto(VCoreAPI.project_GetString(2));
 					float lh = e.Graphics.MeasureString("0", m_diagramControl.Font).Height;
 					int tpad = (int)(lh*2);

@@ -623,7 +623,11 @@ namespace V.Forms
 				// The document is printed only when the user confirms the dialog. Cancel does
 				// nothing.
 				if (printDialog.ShowDialog()==DialogResult.OK)
+				{
+					// The preview's own controller stays on the document under Mono: printing needs a fresh one.
+					printDialog.Document.PrintController = new PrintControllerWithStatusDialog(new StandardPrintController());
 					printDialog.Document.Print();
+				}
 			}
 			catch(Exception ex) { Console.Error.WriteLine(ex); }
 		}
