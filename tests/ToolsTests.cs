@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -98,8 +99,20 @@ namespace VCrash.Tests
 			{
 				VSubTypesDropDownButton sub = Top.Items.OfType<VSubTypesDropDownButton>().Single();
 				Assert.Equal(new[] { "Sedan", "Truck", "Bus" }, sub.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
-				sub.DropDownItems[1].PerformClick();
+				// Opened and closed by hovering, then a pick with the mouse: the closed drop-down keeps
+				// neither the keyboard (Mono's capture) nor the focus, so shortcuts still work.
+				System.Reflection.PropertyInfo capture = typeof(Application).GetProperty("KeyboardCapture", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+				sub.ShowDropDown();
+				sub.HideDropDown();
+				Assert.Null(capture.GetValue(null));
+				sub.ShowDropDown();
+				Rectangle truck = sub.DropDownItems[1].Bounds;
+				foreach (string m in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+					App.Call(sub.DropDown, m, new MouseEventArgs(MouseButtons.Left, 1, truck.X + 5, truck.Y + 5, 0));
 				Assert.Equal(2, VCoreAPI.subtypes_GetLevel());
+				Assert.False(sub.DropDown.Visible);
+				Assert.False(sub.DropDown.ContainsFocus);
+				Assert.Null(capture.GetValue(null));
 				Assert.Equal(((VIProperty)sub.DropDownItems[1]).classID, sub.classID);
 
 				MenuItem(NextSubType).PerformClick();

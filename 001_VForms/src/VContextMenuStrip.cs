@@ -261,6 +261,7 @@ namespace V.Forms
 			}
 			teacherGlobal.OnFormClose(this);
 			VCoreAPI.SetToolTipText(this, null);
+			VToolStripDropDownMenu.ReleaseKeyboard(this, VCoreAPI.topControl);
 			base.OnClosed (e);
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
+using System.Reflection;
 using static V.Forms.Teacher;
 namespace V.Forms
 {
@@ -105,9 +106,10 @@ namespace V.Forms
             // hide the top-most drop-down of the chain...
             ToolStripDropDown tsdd = this;
             // Climbs while the owner is itself a drop-down, stopping at the outermost one; hiding
-            // it closes every nested submenu in the chain at once.
+            // it closes every nested submenu in the chain at once. Close, not Hide: the same on .NET,
+            // while Mono raises Closed (OnClosed) only for Close.
             for (; tsdd.OwnerItem != null && tsdd.OwnerItem.Owner is ToolStripDropDown && tsdd.OwnerItem.Owner.IsDropDown; tsdd = tsdd.OwnerItem.Owner as ToolStripDropDown) ;
-            tsdd.Hide();
+            tsdd.Close();
          }
          catch (Exception ex)
          {
@@ -153,7 +155,22 @@ namespace V.Forms
       protected override void OnClosed(ToolStripDropDownClosedEventArgs e)
       {
          teacherGlobal.OnFormClose(OwnerItem);
+         ToolStrip top = this;
+         while (top is ToolStripDropDown && (top as ToolStripDropDown).OwnerItem != null) top = (top as ToolStripDropDown).OwnerItem.Owner;
+         ReleaseKeyboard(this, top.FindForm());
          base.OnClosed(e);
+      }
+      /// <summary>
+      /// Mono keeps sending every key to a drop-down closed without its own dismiss (as a hover
+      /// menu is), and leaves on a closed menu the focus it took (OnItemClicked): both go back to
+      /// the form the menu belongs to, so the program's shortcuts work again.
+      /// </summary>
+      internal static void ReleaseKeyboard(ToolStripDropDown menu, Form form)
+      {
+         if (Type.GetType("Mono.Runtime") == null)
+            return;
+         typeof(ToolStrip).GetProperty("KeyboardActive", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, false);
+         if (menu.ContainsFocus && form != null) (form.ActiveControl ?? form).Focus();
       }
       /// <summary>
       /// Prevents unwanted behaivoir. Cancels closing menu when property sheet is clicked (for instance).
