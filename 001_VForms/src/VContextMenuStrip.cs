@@ -272,8 +272,11 @@ namespace V.Forms
 				try
 				{
 					SuspendLayout();
-					// The old editors are disposed, so none is left alive to take the focus back.
-					for(int i = Items.Count - 1; i >= 0; i--) Items[i].Dispose();
+					// The old editors are disposed, so none is left alive to take the focus back; the one
+					// under a pressed button goes with the menu, so Mono hands it the button's release.
+					foreach(ToolStripItem item in new System.Collections.ArrayList(Items))
+						if(item is ToolStripControlHost && ((ToolStripControlHost)item).Control.Capture) Disposed += delegate { item.Dispose(); };
+						else item.Dispose();
 					Items.Clear();
 					if((m_wrapers=wrapers)!=null)
 					{
