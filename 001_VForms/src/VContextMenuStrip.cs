@@ -261,7 +261,7 @@ namespace V.Forms
 			}
 			teacherGlobal.OnFormClose(this);
 			VCoreAPI.SetToolTipText(this, null);
-			VToolStripDropDownMenu.ReleaseKeyboard(this, VCoreAPI.topControl);
+			VToolStripDropDownMenu.ReleaseKeyboard(this);
 			base.OnClosed (e);
 		}
 

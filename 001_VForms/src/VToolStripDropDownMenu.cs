@@ -155,21 +155,23 @@ namespace V.Forms
       protected override void OnClosed(ToolStripDropDownClosedEventArgs e)
       {
          teacherGlobal.OnFormClose(OwnerItem);
-         ToolStrip top = this;
-         while (top is ToolStripDropDown && (top as ToolStripDropDown).OwnerItem != null) top = (top as ToolStripDropDown).OwnerItem.Owner;
-         ReleaseKeyboard(this, top.FindForm());
+         ReleaseKeyboard(this);
          base.OnClosed(e);
       }
       /// <summary>
       /// Mono keeps sending every key to a drop-down closed without its own dismiss (as a hover
       /// menu is), and leaves on a closed menu the focus it took (OnItemClicked): both go back to
-      /// the form the menu belongs to, so the program's shortcuts work again.
+      /// the form the menu belongs to (the main window for a menu nothing owns), so the program's
+      /// shortcuts work again.
       /// </summary>
-      internal static void ReleaseKeyboard(ToolStripDropDown menu, Form form)
+      internal static void ReleaseKeyboard(ToolStripDropDown menu)
       {
          if (Type.GetType("Mono.Runtime") == null)
             return;
          typeof(ToolStrip).GetProperty("KeyboardActive", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, false);
+         ToolStrip top = menu;
+         while (top is ToolStripDropDown && (top as ToolStripDropDown).OwnerItem != null) top = (top as ToolStripDropDown).OwnerItem.Owner;
+         Form form = top.FindForm() ?? VCoreAPI.topControl;
          if (menu.ContainsFocus && form != null) (form.ActiveControl ?? form).Focus();
       }
       /// <summary>
