@@ -255,7 +255,13 @@ namespace VCrash.Tests
 					DiagramForm.VPrintDiagramDocument doc = App.Field<DiagramForm.VPrintDiagramDocument>(form, "m_diagramDocument");
 					List<bool> pages = new List<bool>();	// each page drawn: for the preview or for the printer
 					doc.PrintPage += delegate { pages.Add(doc.PrintController.IsPreview); };
-					Action<Form> preview = f => App.Field<PrintPreviewControl>(f, "m_printPreviewControl").Refresh();
+					Action<Form> preview = f =>
+					{
+						PrintPreviewControl control = App.Field<PrintPreviewControl>(f, "m_printPreviewControl");
+						control.Refresh();
+						Image sheet = App.Field<PreviewPageInfo[]>(control, "page_infos")[0].Image;
+						Assert.True(sheet.Width > sheet.Height);	// the landscape page on a landscape sheet
+					};
 					Dialogs.Answer(() => App.Call(form, "_print", null, EventArgs.Empty));	// cancelled
 					Dialogs.Answer(() => App.Call(form, "_print", null, EventArgs.Empty), Dialogs.Press("OK"));
 					Dialogs.Answer(() => App.Call(form, "_print_Preview", null, EventArgs.Empty),

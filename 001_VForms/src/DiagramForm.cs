@@ -1316,6 +1316,19 @@ namespace V.Forms
 				set { m_legend = value; }
 			}
 
+			// Mono's preview makes its page image from the paper size alone, ignoring Landscape,
+			// so a landscape preview page gets the paper turned instead.
+			protected override void OnQueryPageSettings(QueryPageSettingsEventArgs e)
+			{
+				base.OnQueryPageSettings(e);
+				PaperSize paper = e.PageSettings.PaperSize;
+				if(PrintController.IsPreview && e.PageSettings.Landscape && Type.GetType("Mono.Runtime") != null)
+				{
+					e.PageSettings.PaperSize = new PaperSize(paper.PaperName, paper.Height, paper.Width);
+					e.PageSettings.Landscape = false;
+				}
+			}
+
 			protected override void OnPrintPage(System.Drawing.Printing.PrintPageEventArgs e)
 			{
 				base.OnPrintPage (e);
