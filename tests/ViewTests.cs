@@ -94,7 +94,16 @@ namespace VCrash.Tests
 				Assert.True(menu.Visible);
 				Assert.Equal(new[] { "Colour", "Velocity [km/h]", "Friction", "Show trajectory", "Reset velocity", "Driver", "Brush radius", "Snap", "Add marker" },
 					menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
-				Assert.True(menu.Width > menu.Items.Cast<ToolStripControlHost>().Max(i => i.Control.Width));
+				Action laidOut = () =>
+				{
+					Application.DoEvents();	// painted, as on screen
+					Control[] editors = menu.Items.Cast<ToolStripControlHost>().Select(i => i.Control).ToArray();
+					Assert.Single(editors.Select(c => c.Left).Distinct());	// every row starts at one left edge
+					Assert.All(editors, c => Assert.True(c.Left > 0 && c.Right < menu.ClientSize.Width));
+					using (System.Drawing.Graphics g = menu.CreateGraphics())
+						Assert.All(editors.OfType<VSliderControl>(), c => Assert.True(g.MeasureString(c.Text, c.Font).Width <= c.textRect.Width, c.Text));
+				};
+				laidOut();
 
 				VCheckButtonControl trajectory = (VCheckButtonControl)((ToolStripControlHost)menu.Items[3]).Control;
 				App.Call(trajectory, "_MouseDown", trajectory, new MouseEventArgs(MouseButtons.Left, 1, trajectory.Width / 2, trajectory.Height / 2, 0));
@@ -109,6 +118,7 @@ namespace VCrash.Tests
 				App.Call(marker, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, marker.Width / 2, marker.Height / 2, 0));
 				Assert.True(velocity.IsDisposed);
 				Assert.Equal(9, menu.Items.Count);
+				laidOut();
 
 				Mouse("OnMouseMove", MouseButtons.None, 200, 10);
 				object tip = typeof(ToolTip).GetField("tooltip_window", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(VCoreAPI.toolTip);

@@ -17,6 +17,17 @@ namespace V.Forms
             // Turning off AutoSize keeps the hosted control's own size instead of letting the tool
             // strip resize the item.
             this.AutoSize = false;
+            // Mono's menus and strips have a larger font than the one the hosted editors measure
+            // their labels with in their constructors, so under Mono an editor keeps its own.
+            if (System.Type.GetType("Mono.Runtime") != null) control.Font = control.Font;
+        }
+
+        // Mono's host keeps its own size when the hosted control resizes; as on .NET, it follows
+        // the control, so the strip lays the widened editors out again.
+        protected override void OnHostedControlResize(System.EventArgs e)
+        {
+            base.OnHostedControlResize(e);
+            Size = Control.Size;
         }
 
         // Mono's strip layout sizes every item by its preferred size, which a UserControl reports
