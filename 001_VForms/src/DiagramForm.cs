@@ -1321,9 +1321,9 @@ namespace V.Forms
 			protected override void OnQueryPageSettings(QueryPageSettingsEventArgs e)
 			{
 				base.OnQueryPageSettings(e);
-				PaperSize paper = e.PageSettings.PaperSize;
 				if(PrintController.IsPreview && e.PageSettings.Landscape && Type.GetType("Mono.Runtime") != null)
 				{
+					PaperSize paper = e.PageSettings.PaperSize;
 					e.PageSettings.PaperSize = new PaperSize(paper.PaperName, paper.Height, paper.Width);
 					e.PageSettings.Landscape = false;
 				}
