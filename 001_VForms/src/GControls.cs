@@ -729,19 +729,25 @@ namespace V.Forms
 
 		/// <summary>
 		/// Zooms about a point: the value under centerX/centerY is read before the size change and
-		/// the offset is shifted by the difference, so that value stays under the pointer. m_size
-		/// is written directly, so ChangeSize is not raised here; repaint comes from the offset
-		/// setter only when the offset actually changes.
+		/// the offset is shifted by the difference, so that value stays under the pointer. When the
+		/// size changes, the axis is repainted and ChangeSize is raised after the offset is updated.
 		/// </summary>
 		public void Scale(double scale, double centerX, double centerY)
 		{
 			try
 			{
 				double vc = LtoValue(horizontal ? centerX : centerY, ClientRectangle);
+				double oldSize = m_size;
 			
 				m_size = Math.Min(Math.Max(m_size*scale, c_minSize), c_maxSize);
 
 				offset += (vc - LtoValue(horizontal ? centerX : centerY, ClientRectangle));
+
+				if(m_size != oldSize)
+				{
+					Refresh();
+					OnChangeSize();
+				}
 			}
 			catch(Exception ex) { Console.Error.WriteLine(ex); }
 		}
