@@ -163,8 +163,9 @@ namespace V.Forms {
     /// <summary>
     /// Setting this is refused while playing, and a repeat of the current value does nothing.
     /// Setting true clears the buffer and opens the recorder form. Setting false asks for a file,
-    /// writes the actions as UTF-8 XML, then always clears the buffer, whether the dialog was
-    /// cancelled or the save failed. ChangeState is raised on every path that gets past the guards.
+    /// writes the actions as UTF-8 XML, then clears the buffer. A failed save is reported and the
+    /// dialog is shown again until a save succeeds or it is cancelled. ChangeState is raised on
+    /// every path that gets past the guards.
     /// </summary>
     public bool recorderActive {
       set {
@@ -208,7 +209,7 @@ namespace V.Forms {
           dlg.Title = Language.languageGlobal.GetExpresion("dlg_save", "Save...");
           dlg.Filter = "xml files (*.xml)|*.xml";
           dlg.InitialDirectory = m_initialDirectory;
-          if (dlg.ShowDialog() == DialogResult.OK) {
+          while (dlg.ShowDialog() == DialogResult.OK) {
             Cursor.Current = Cursors.WaitCursor;
             try {
               // Actions.types must list every concrete action class. Otherwise XmlSerializer
@@ -222,13 +223,17 @@ namespace V.Forms {
               finally {
                 tw.Close();
               }
+              Cursor.Current = Cursors.Default;
+              break;
             }
             catch (Exception e) {
               Console.Error.WriteLine(e);
+              Cursor.Current = Cursors.Default;
+              MessageBox.Show(e.Message, dlg.Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             Cursor.Current = Cursors.Default;
           }
-          // The buffer is emptied even after a failed save, so a write error loses the recording.
+          // The buffer is emptied once the dialog is left, so cancelling after a write error drops the recording.
           m_actions.Clear();
         }
         OnChangeState();
