@@ -581,9 +581,18 @@ namespace V.Forms
 			if (!this.m_stop && this.m_thread != null && this.m_thread.IsAlive)
 			{
 				this.m_stop = true;
-				if (!this.m_thread.Join(10000))
+				// Messages keep flowing while waiting, so calls the worker makes on the UI thread
+				// can finish.
+				int waited = 0;
+				while (!this.m_thread.Join(50))
 				{
-					this.m_thread.Abort();
+					Application.DoEvents();
+					waited += 50;
+					if (waited >= 10000)
+					{
+						this.m_thread.Abort();
+						break;
+					}
 				}
 			}
 			base.OnClosing(e);
