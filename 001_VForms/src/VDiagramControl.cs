@@ -201,7 +201,10 @@ namespace V.Forms
 				// The marker follows the pointer only while no button is held, so a drag leaves it
 				// where the drag began.
 				if((e.Button & (MouseButtons.Left|MouseButtons.Right|MouseButtons.Middle)) == 0)
+				{
 					markerX = e.X;
+					markerY = e.Y;
+				}
 
 				VToolStripRenderer.OnUpdateUI();
 			}
