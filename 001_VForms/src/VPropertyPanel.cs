@@ -1287,7 +1287,7 @@ namespace V.Forms
 							// A comma is accepted as the decimal mark by turning it into '.'. A
 							// parse failure throws, and UpdateValue then re-reads the stored
 							// value.
-							case VCoreAPI.ParamType.tdouble: m_wraper.SetValueReal(m_cid, m_id, VCoreAPI.dim_UnConvert(m_dim, double.Parse(value.ToString().Replace(",", ".")))); break;
+							case VCoreAPI.ParamType.tdouble: m_wraper.SetValueReal(m_cid, m_id, VCoreAPI.dim_UnConvert(m_dim, double.Parse(value.ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture))); break;
 							case VCoreAPI.ParamType.tint: m_wraper.SetValueInt(m_cid, m_id, (int)VCoreAPI.dim_UnConvert(m_dim, int.Parse(value.ToString().Replace(",", ".")))); break;
 							default: break;
 						}
