@@ -49,7 +49,7 @@ namespace V.Forms
 		/// Stores the arguments directly, so the range limits and change events of the size and
 		/// offset properties are not applied here.
 		/// </summary>
-		public VAxisControl(bool horizontal, double offset, double size, string unit)
+		public VAxisControl(bool horizontal, double offset, double size, string unit) : this()
 		{
 			m_horizontal = horizontal;
 			m_offset = offset;
