@@ -74,6 +74,9 @@ namespace V.Forms {
 				foreach(Panel panel in panels) {
 					bool below = panels.IndexOf(panel) > panels.IndexOf(selected.Parent);
 					panel.Dock = panel == selected.Parent ? DockStyle.Fill : below ? DockStyle.Top : DockStyle.Bottom;
+					if(panel != selected.Parent) {
+						panel.Height = panel.Controls[1].Height;
+					}
 					// The selected panel gets child index 0, so it docks last and fills what is
 					// left. The other panels are ordered around it by their position in the list.
 					Controls.SetChildIndex(panel, panel != selected.Parent ? below ? ++i : panels.Count - ++i : 0);
