@@ -1186,6 +1186,14 @@ namespace V.Forms
                     {
                         if (item.position != position)
                         {
+                            if (item.unionState == UnionState.Start
+                                && !item.expanded
+                                && item.position < position
+                                && position < item.position + item.count)
+                            {
+                                this.expand(i, true, false);
+                                return this.getPosition(position, level);
+                            }
                             continue;
                         }
                         return i;
