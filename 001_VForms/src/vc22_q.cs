@@ -447,9 +447,11 @@ namespace V.Forms
 			{
 				Console.WriteLine(c);
 			}
-
-			// Raised even when the grouping step returns early or throws.
-			RaiseClickChange(sender as vc22_i);
+			finally
+			{
+				// Raised even when the grouping step returns early or throws.
+				RaiseClickChange(sender as vc22_i);
+			}
 		}
 
 		void listControl_OnListChange(object sender, System.EventArgs e)
