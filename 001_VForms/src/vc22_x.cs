@@ -618,12 +618,13 @@ namespace V.Forms
 
     protected override void OnClosing(CancelEventArgs A_0)
     {
-      // When the user closes the overlay, the playback loop is signalled and then awaited. The
-      // form only closes after the thread has left RunPlayback.
+      // When the user closes the overlay, the playback loop is signalled and this close is
+      // cancelled; RunPlayback closes the form itself when it ends.
       if (!this.stopRequested && this.playbackThread != null && this.playbackThread.IsAlive)
       {
         this.stopRequested = true;
-        this.playbackThread.Join();
+        A_0.Cancel = true;
+        return;
       }
       base.OnClosing(A_0);
     }
