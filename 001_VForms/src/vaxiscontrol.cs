@@ -407,17 +407,23 @@ namespace V.Forms
 
 		/// <summary>
 		/// Zooms while keeping the value under the centre point fixed. m_size is set directly, so
-		/// repainting and ChangeOffset come only from the offset setter (none if offset is
-		/// unchanged), and ChangeSize is not raised. Example: width 350, size 100, offset 0, centre
-		/// 175 gives value 50. Size 110 would put 55 there, so offset becomes -5.
+		/// a changed size is repainted and raises ChangeSize only once the offset is updated too.
+		/// Example: width 350, size 100, offset 0, centre 175 gives value 50. Size 110 would put 55
+		/// there, so offset becomes -5.
 		/// </summary>
 		public void Scale(double scale, double centerX, double centerY)
 		{
 			try
 			{
 				double p = LtoValue(horizontal ? centerX : centerY, ClientRectangle);
+				double oldSize = m_size;
 				m_size = Math.Min(Math.Max(m_size * scale, c_minSize), c_maxSize);
 				offset += p - LtoValue(horizontal ? centerX : centerY, ClientRectangle);
+				if (m_size != oldSize)
+				{
+					Refresh();
+					OnChangeSize();
+				}
 			}
 			catch (Exception ex) { Console.Error.WriteLine(ex); }
 		}
