@@ -414,13 +414,18 @@ namespace V.Forms {
 				// Captures the coordinate under the pointer before the scale changes.
 				double rangeCenter = toDPosition((isH?radiousPos_x:radiousPos_y), ClientRectangle);
 				// The field is set directly, not through MaxValue. This avoids a repaint with a
-				// shifted view and does not raise ChartRangeChanged.
+				// shifted view; the repaint and ChartRangeChanged follow once MinValue is shifted.
+				double oldMaxValue = mtMaxValue;
 				mtMaxValue = Math.Min(Math.Max(mtMaxValue * radiousLevel,MINDIG_MIN),MAXRANGE_MAX);
 				
 				// Shifts MinValue so the coordinate under the pointer stays put. Example: range
 				// 100 over 200 px, pointer at 100 px shows 50. With factor 0.9 it would show 45,
 				// so MinValue rises by 5.
 				MinValue = MinValue + (rangeCenter - toDPosition((isH?radiousPos_x:radiousPos_y), ClientRectangle));
+				if(mtMaxValue != oldMaxValue) {
+					Refresh();
+					doChartRangeChanged();
+				}
 			} catch (Exception EIgn) {
 				Console.Error.WriteLine(EIgn);
 			}
