@@ -81,6 +81,8 @@ namespace V.Forms
 					isBelow = m_panels.IndexOf(panel)>m_panels.IndexOf(m_control.Parent);
 					panel.Dock = (panel == m_control.Parent) ?
 						DockStyle.Fill : isBelow ? DockStyle.Top : DockStyle.Bottom;
+					if(panel != m_control.Parent)
+						panel.Height = panel.Controls[1].Height;
 					// The active panel goes to child index 0, so it docks last and fills the space
 					// the other panels leave.
 					Controls.SetChildIndex(panel, (panel!=m_control.Parent) ? (!isBelow ? (m_panels.Count - (++below)) : (++below)) : 0);
