@@ -1209,14 +1209,12 @@ namespace V.Forms
 					sd.InitialDirectory = m_CurrentDirectory;
 
 					// Cancelling the dialog discards the recording, because the list is cleared
-					// below either way.
-					if (sd.ShowDialog() == DialogResult.OK)
+					// below either way. A failed write is reported and the dialog shown again.
+					while (sd.ShowDialog() == DialogResult.OK)
 					{
 						Cursor.Current = Cursors.WaitCursor;
 						try
 						{
-							// A failed write is only logged; the actions are still cleared
-							// afterwards.
 							XmlSerializer serializer = new XmlSerializer(typeof(ActionList), ActionList.types);
 							TextWriter writer = new StreamWriter(sd.FileName, false, Encoding.UTF8);
 							try
@@ -1228,10 +1226,14 @@ namespace V.Forms
 							{
 								writer.Close();
 							}
+							Cursor.Current = Cursors.Default;
+							break;
 						}
 						catch(System.Exception ex)
 						{
 							System.Console.Error.WriteLine(ex);
+							Cursor.Current = Cursors.Default;
+							MessageBox.Show(ex.Message, sd.Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
 						}
 						Cursor.Current = Cursors.Default;
 					}
