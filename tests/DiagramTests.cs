@@ -186,6 +186,9 @@ namespace VCrash.Tests
 					Assert.Equal(after[2] * 1.1, Viewport()[2], 6);
 					Assert.Equal(atPointer, ax.LtoValue(r.Width / 2, r), 6);
 					Assert.Equal(ax.offset, Viewport()[0]);
+					// With the pointer at the leading edge the offset stays, and the engine still takes the new range.
+					App.Call(ax, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, r.Left, 5, -120));
+					Assert.Equal(after[2] * 1.1 * 1.1, Viewport()[2], 6);
 
 					// The diagram strip holds the engine's track-view tools; Zoom to Fit shows the whole time.
 					VToolStrip strip = App.Field<VToolStrip>(form, "m_toolStrip");

@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using V.Forms;
 using Xunit;
@@ -96,6 +98,12 @@ namespace VCrash.Tests
 				Type(velocity, "80,5");
 				Assert.Equal(80.5, Real(3));
 				Assert.Equal("80.500", velocity.value);
+				// Where the culture writes a decimal comma, the value it shows goes back as it reads.
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				try { Type(velocity, (string)velocity.value); }
+				finally { Thread.CurrentThread.CurrentCulture = culture; }
+				Assert.Equal(80.5, Real(3));
 			});
 		}
 

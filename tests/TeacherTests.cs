@@ -23,7 +23,7 @@ namespace VCrash.Tests
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 			timer.Tick += (s, e) =>
 			{
-				Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+				Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
 				if (dlg == null) return;
 				timer.Stop();
 				Find<ComboBox>(dlg, c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
@@ -79,8 +79,9 @@ namespace VCrash.Tests
 				gallery.Deselect();
 				gallery.Select(FindNode(gallery.rootNode, "Speed"), true);
 				Assert.Equal(before + 1, VCoreAPI.project_ElementCount());
-				AnswerFileDialog(lesson);
-				Help("_help_Record");
+				// A save that fails is reported and the dialog comes back, so the recording is kept.
+				Dialogs.Answer(() => Help("_help_Record"), Dialogs.File("/proc/vcrash_lesson.xml"),
+					dlg => { Dialogs.Click(dlg, "OK"); AnswerFileDialog(lesson); });
 				// Stopping resets the engine and the layout.
 				Assert.False(teacherGlobal.recorderActive);
 				Assert.Equal(before, VCoreAPI.project_ElementCount());
