@@ -280,8 +280,8 @@ namespace V.Forms
 			base.Region = this.m_region0.Clone();
 			// These calls discard any "pressed since last call" state, so a key pressed before
 			// playback does not immediately stop or pause it.
-			VCoreAPI.Win32.GetAsyncKeyState(27);
-			VCoreAPI.Win32.GetAsyncKeyState(19);
+			VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Escape);
+			VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Pause);
 			if (teacherGlobal.teacherDoc is Form)
 			{
 				(teacherGlobal.teacherDoc as Form).Activate();
@@ -364,7 +364,7 @@ namespace V.Forms
 						Thread.Sleep(Math.Min(500, milliseconds));
 					}
 					milliseconds -= 500;
-					if (this.m_stop || Control.MouseButtons != MouseButtons.None || 0 != VCoreAPI.Win32.GetAsyncKeyState(27))
+					if (this.m_stop || Control.MouseButtons != MouseButtons.None || 0 != VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Escape))
 					{
 						return true;
 					}
@@ -374,7 +374,7 @@ namespace V.Forms
 			{
 				Thread.Sleep(0);
 			}
-			return this.m_stop || Control.MouseButtons != MouseButtons.None || 0 != VCoreAPI.Win32.GetAsyncKeyState(27);
+			return this.m_stop || Control.MouseButtons != MouseButtons.None || 0 != VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Escape);
 		}
 
 		protected void ExecuteAction(Teacher.Action action)
@@ -461,7 +461,7 @@ namespace V.Forms
 						{
 							point = point2;
 						}
-						((VIPerformAction)obj).Perform(action.type, new Teacher.MouseEventArgs((MouseButtons)((this.mouseLeft ? 1048576 : 0) | (this.mouseRight ? 2097152 : 0)), 0, point.X, point.Y, ((MouseAction)action).delta, this.ctrl, this.alt, this.shift, ((MouseAction)action).param));
+						((VIPerformAction)obj).Perform(action.type, new Teacher.MouseEventArgs((this.mouseLeft ? MouseButtons.Left : MouseButtons.None) | (this.mouseRight ? MouseButtons.Right : MouseButtons.None), 0, point.X, point.Y, ((MouseAction)action).delta, this.ctrl, this.alt, this.shift, ((MouseAction)action).param));
 					}
 				}
 				else
@@ -491,7 +491,7 @@ namespace V.Forms
 						{
 							// The pause key toggles pause. While paused, i-- repeats the same
 							// index every 500 ms until the user resumes or stops.
-							if (0 != VCoreAPI.Win32.GetAsyncKeyState(19))
+							if (0 != VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Pause))
 							{
 								this.m_pause = !this.m_pause;
 							}
@@ -540,7 +540,7 @@ namespace V.Forms
 					{
 						Console.Error.WriteLine(ex);
 					}
-					if (this.m_stop || Control.MouseButtons != MouseButtons.None || 0 != VCoreAPI.Win32.GetAsyncKeyState(27))
+					if (this.m_stop || Control.MouseButtons != MouseButtons.None || 0 != VCoreAPI.Win32.GetAsyncKeyState((int)Keys.Escape))
 					{
 						break;
 					}
