@@ -59,12 +59,12 @@ namespace V.Forms
 		public bool FileTypes(ulong cid, int id, out string types)
 		{
 			types = string.Empty;
-			IntPtr prm = IntPtr.Zero;
-			if (VCoreAPI.props_FileTypes(this.m_mode, cid, id, out prm) != 0)
+			IntPtr typesPtr = IntPtr.Zero;
+			if (VCoreAPI.props_FileTypes(this.m_mode, cid, id, out typesPtr) != 0)
 			{
 				// Copies the native text into a managed string; the pointer itself is not freed
 				// here.
-				types = Marshal.PtrToStringAuto(prm);
+				types = Marshal.PtrToStringAuto(typesPtr);
 				return true;
 			}
 			return false;
@@ -97,16 +97,16 @@ namespace V.Forms
 		{
 			icon = (name = (langID = (addInfo = string.Empty)));
 			v = 0;
-			IntPtr prm = IntPtr.Zero;
-			IntPtr prm2 = IntPtr.Zero;
-			IntPtr prm3 = IntPtr.Zero;
-			IntPtr prm4 = IntPtr.Zero;
-			if (VCoreAPI.props_ChoiceIntParams(this.m_mode, cid, id, i, out prm, out prm2, out prm3, out prm4, out v) != 0)
+			IntPtr iconPtr = IntPtr.Zero;
+			IntPtr namePtr = IntPtr.Zero;
+			IntPtr langPtr = IntPtr.Zero;
+			IntPtr infoPtr = IntPtr.Zero;
+			if (VCoreAPI.props_ChoiceIntParams(this.m_mode, cid, id, i, out iconPtr, out namePtr, out langPtr, out infoPtr, out v) != 0)
 			{
-				icon = Marshal.PtrToStringAuto(prm);
-				name = Marshal.PtrToStringAuto(prm2);
-				langID = Marshal.PtrToStringAuto(prm3);
-				addInfo = Marshal.PtrToStringAuto(prm4);
+				icon = Marshal.PtrToStringAuto(iconPtr);
+				name = Marshal.PtrToStringAuto(namePtr);
+				langID = Marshal.PtrToStringAuto(langPtr);
+				addInfo = Marshal.PtrToStringAuto(infoPtr);
 				return true;
 			}
 			return false;
@@ -119,16 +119,16 @@ namespace V.Forms
 		{
 			icon = (name = (langID = (addInfo = string.Empty)));
 			v = 0.0;
-			IntPtr prm = IntPtr.Zero;
-			IntPtr prm2 = IntPtr.Zero;
-			IntPtr prm3 = IntPtr.Zero;
-			IntPtr prm4 = IntPtr.Zero;
-			if (VCoreAPI.props_ChoiceRealParams(this.m_mode, cid, id, i, out prm, out prm2, out prm3, out prm4, out v) != 0)
+			IntPtr iconPtr = IntPtr.Zero;
+			IntPtr namePtr = IntPtr.Zero;
+			IntPtr langPtr = IntPtr.Zero;
+			IntPtr infoPtr = IntPtr.Zero;
+			if (VCoreAPI.props_ChoiceRealParams(this.m_mode, cid, id, i, out iconPtr, out namePtr, out langPtr, out infoPtr, out v) != 0)
 			{
-				icon = Marshal.PtrToStringAuto(prm);
-				name = Marshal.PtrToStringAuto(prm2);
-				langID = Marshal.PtrToStringAuto(prm3);
-				addInfo = Marshal.PtrToStringAuto(prm4);
+				icon = Marshal.PtrToStringAuto(iconPtr);
+				name = Marshal.PtrToStringAuto(namePtr);
+				langID = Marshal.PtrToStringAuto(langPtr);
+				addInfo = Marshal.PtrToStringAuto(infoPtr);
 				return true;
 			}
 			return false;
@@ -141,18 +141,18 @@ namespace V.Forms
 		public bool ChoiceStringParams(ulong cid, int id, int i, out string icon, out string name, out string langID, out string addInfo, out string v)
 		{
 			icon = (name = (langID = (addInfo = (v = string.Empty))));
-			IntPtr prm = IntPtr.Zero;
-			IntPtr prm2 = IntPtr.Zero;
-			IntPtr prm3 = IntPtr.Zero;
-			IntPtr prm4 = IntPtr.Zero;
-			IntPtr prm5 = IntPtr.Zero;
-			if (VCoreAPI.props_ChoiceStringParams(this.m_mode, cid, id, i, out prm, out prm2, out prm3, out prm4, out prm5) != 0)
+			IntPtr iconPtr = IntPtr.Zero;
+			IntPtr namePtr = IntPtr.Zero;
+			IntPtr langPtr = IntPtr.Zero;
+			IntPtr infoPtr = IntPtr.Zero;
+			IntPtr valuePtr = IntPtr.Zero;
+			if (VCoreAPI.props_ChoiceStringParams(this.m_mode, cid, id, i, out iconPtr, out namePtr, out langPtr, out infoPtr, out valuePtr) != 0)
 			{
-				icon = Marshal.PtrToStringAuto(prm);
-				name = Marshal.PtrToStringAuto(prm2);
-				langID = Marshal.PtrToStringAuto(prm3);
-				addInfo = Marshal.PtrToStringAuto(prm4);
-				v = Marshal.PtrToStringAuto(prm5);
+				icon = Marshal.PtrToStringAuto(iconPtr);
+				name = Marshal.PtrToStringAuto(namePtr);
+				langID = Marshal.PtrToStringAuto(langPtr);
+				addInfo = Marshal.PtrToStringAuto(infoPtr);
+				v = Marshal.PtrToStringAuto(valuePtr);
 				return true;
 			}
 			return false;
@@ -172,16 +172,16 @@ namespace V.Forms
 			icon = (name = (langID = string.Empty));
 			postID = -1;
 			selected = false;
-			IntPtr prm = IntPtr.Zero;
-			IntPtr prm2 = IntPtr.Zero;
-			IntPtr prm3 = IntPtr.Zero;
-			int num = 0;
-			if (VCoreAPI.props_ListParams(this.m_mode, cid, id, i, out prm, out prm2, out prm3, out postID, out num) != 0)
+			IntPtr iconPtr = IntPtr.Zero;
+			IntPtr namePtr = IntPtr.Zero;
+			IntPtr langPtr = IntPtr.Zero;
+			int selectedInt = 0;
+			if (VCoreAPI.props_ListParams(this.m_mode, cid, id, i, out iconPtr, out namePtr, out langPtr, out postID, out selectedInt) != 0)
 			{
-				icon = Marshal.PtrToStringAuto(prm);
-				name = Marshal.PtrToStringAuto(prm2);
-				langID = Marshal.PtrToStringAuto(prm3);
-				selected = (num != 0);
+				icon = Marshal.PtrToStringAuto(iconPtr);
+				name = Marshal.PtrToStringAuto(namePtr);
+				langID = Marshal.PtrToStringAuto(langPtr);
+				selected = (selectedInt != 0);
 				return true;
 			}
 			return false;
@@ -230,10 +230,10 @@ namespace V.Forms
 		public bool GetValueBool(ulong cid, int id, out bool value)
 		{
 			value = false;
-			int num = 0;
-			if (VCoreAPI.props_GetValueBool(this.m_mode, cid, id, out num) != 0)
+			int intValue = 0;
+			if (VCoreAPI.props_GetValueBool(this.m_mode, cid, id, out intValue) != 0)
 			{
-				value = (num != 0);
+				value = (intValue != 0);
 				return true;
 			}
 			return false;
@@ -261,10 +261,10 @@ namespace V.Forms
 		public bool GetValueString(ulong cid, int id, out string value)
 		{
 			value = string.Empty;
-			IntPtr prm = IntPtr.Zero;
-			if (VCoreAPI.props_GetValueString(this.m_mode, cid, id, out prm) != 0)
+			IntPtr valuePtr = IntPtr.Zero;
+			if (VCoreAPI.props_GetValueString(this.m_mode, cid, id, out valuePtr) != 0)
 			{
-				value = Marshal.PtrToStringAuto(prm);
+				value = Marshal.PtrToStringAuto(valuePtr);
 				return true;
 			}
 			return false;
