@@ -382,7 +382,7 @@ namespace V.Forms
 			try
 			{
 				Point point = Point.Empty;
-				Point point2 = Point.Empty;
+				Point screenPoint = Point.Empty;
 				object obj = null;
 				if (action is WebAction)
 				{
@@ -400,14 +400,13 @@ namespace V.Forms
 					// target control further down.
 					point = new Point(((MouseAction)action).x, ((MouseAction)action).y);
 					Control control = teacherGlobal.IDtoReferenceControl(action.form);
-					obj = control;
-					if (obj is Control)
+					if (control != null)
 					{
-						point2 = (obj as Control).PointToScreen(point);
+						screenPoint = control.PointToScreen(point);
 					}
 					else
 					{
-						point2 = point;
+						screenPoint = point;
 					}
 				}
 				obj = teacherGlobal.IDtoControl(action.form);
@@ -455,11 +454,11 @@ namespace V.Forms
 						this.mouseDelta = ((MouseAction)action).delta;
 						if (obj is Control)
 						{
-							point = (obj as Control).PointToClient(point2);
+							point = (obj as Control).PointToClient(screenPoint);
 						}
 						else
 						{
-							point = point2;
+							point = screenPoint;
 						}
 						((VIPerformAction)obj).Perform(action.type, new Teacher.MouseEventArgs((this.mouseLeft ? MouseButtons.Left : MouseButtons.None) | (this.mouseRight ? MouseButtons.Right : MouseButtons.None), 0, point.X, point.Y, ((MouseAction)action).delta, this.ctrl, this.alt, this.shift, ((MouseAction)action).param));
 					}
@@ -469,7 +468,7 @@ namespace V.Forms
 					if (action is MouseAction)
 					{
 						// When no target accepts actions, the cursor is only moved.
-						Cursor.Position = point2;
+						Cursor.Position = screenPoint;
 					}
 				}
 			}
