@@ -29,11 +29,11 @@ namespace V.Forms {
 			Name = "GTabView";
 		}
 
-		public Control b() {
+		public Control GetSelected() {
 			return selected;
 		}
 
-		public void a(Control header, Control content) {
+		public void AddPane(Control header, Control content) {
 			if(header == null || content == null) {
 				throw new System.ArgumentNullException("GTabView", "any argument in GTabView constructor is null");
 			}
@@ -61,7 +61,7 @@ namespace V.Forms {
 		}
 
 		public event EventHandler SelectedChanged;
-		public void c() {
+		public void OnSelectedChanged() {
 			if(SelectedChanged != null) {
 				SelectedChanged(this, EventArgs.Empty);
 			}
@@ -85,7 +85,7 @@ namespace V.Forms {
 				if(!selected.Parent.Controls[0].Focused) {
 					selected.Parent.Controls[0].Focus();
 				}
-				c();
+				OnSelectedChanged();
 			} catch(Exception e) {
 				Console.Error.WriteLine(e);
 			}
