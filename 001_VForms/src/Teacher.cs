@@ -231,7 +231,6 @@ namespace V.Forms {
               Cursor.Current = Cursors.Default;
               MessageBox.Show(e.Message, dlg.Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            Cursor.Current = Cursors.Default;
           }
           // The buffer is emptied once the dialog is left, so cancelling after a write error drops the recording.
           m_actions.Clear();

@@ -1235,7 +1235,6 @@ namespace V.Forms
 							Cursor.Current = Cursors.Default;
 							MessageBox.Show(ex.Message, sd.Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
 						}
-						Cursor.Current = Cursors.Default;
 					}
 				     
 					m_ListOfActions.Clear();
