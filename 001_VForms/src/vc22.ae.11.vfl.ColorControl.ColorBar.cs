@@ -333,9 +333,9 @@ namespace V.Forms
 			try {
 				if ( m_object != null ) {
 					if ( set ) {
-						NotifyValueChanged();
 						// The named property is set by reflection. It must accept a Color.
 						m_object.GetType().InvokeMember( m_property, System.Reflection.BindingFlags.SetProperty, null, m_object, new object [] {m_color} );
+						NotifyValueChanged();
 						NotifyValueFinished();
 					} else {
 						// The cast throws unless the property returns a Color. The catch below
